@@ -1,0 +1,15 @@
+namespace RhinoNestKernel.List
+{
+	using Rhino.Geometry;
+	using System.Collections.Generic;
+
+	/// <summary>
+	/// Vertical placement of a text label.
+	/// </summary>
+	public enum TextPosition
+	{
+		Top,
+		Mid,
+		Bottom
+	}
+}
