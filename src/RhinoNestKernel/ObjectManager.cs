@@ -5,7 +5,6 @@ using RhinoNestKernel.Kernel;
 using Rhino.DocObjects;
 using Rhino;
 using RhinoNestKernel.Kernel.Items;
-using SampleCsCommands3;
 using RhinoNestKernel.Nesting;
 
 namespace RhinoNestKernel
@@ -319,6 +318,8 @@ namespace RhinoNestKernel
         }
         void RemoveRhinoObjectGuidsFromMaps(RhinoNestObject obj)
         {
+            GetRhinoObjectIds(obj).ForEach(g => GuidInternalRootIdMap.Remove(g));
+            rootObjectMap?.Remove(obj.Id);
         }
     }
 }

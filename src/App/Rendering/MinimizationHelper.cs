@@ -45,7 +45,7 @@ namespace App.Rendering
 					if ( objects[k].Outputs == objects[l].Outputs )
 					{
 						objects[l].Outputs = default;
-						objects[l].Weights = default;
+						objects[l].Normals = default;
 						objects[l].Centers = default;
 						objects[l].Extents = default;
 					}

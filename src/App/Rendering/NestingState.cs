@@ -77,19 +77,19 @@ namespace App.Rendering
                 Strip s;
                 for (s = stripList[a + 2]; s != null; s = s.Next)
                 {
-                    if (evaluations[a].MaxLength < s.Range[1])
+                    // Every figure takes the strip's span Range[1] - Range[0] + 1, as
+                    // UpdateEvaluations does.
+                    int length = s.Range[1] - s.Range[0] + 1;
+                    if (evaluations[a].MaxLength < length)
                     {
-                        evaluations[a].MaxLength = s.Range[1];
+                        evaluations[a].MaxLength = length;
                     }
-                    // TotalLength and the state's maximum take the strip's end coordinate
-                    // Range[1], not its span, while totalArea adds the span Range[1] - Range[0] +
-                    // 1. UpdateEvaluations later rewrites both figures as spans.
-                    evaluations[a].TotalLength += s.Range[1];
-                    if (max < s.Range[1])
+                    evaluations[a].TotalLength += length;
+                    if (max < length)
                     {
-                        max = s.Range[1];
+                        max = length;
                     }
-                    maxArea += s.Range[1] - s.Range[0] + 1;
+                    maxArea += length;
                 }
             }
             panelId = id;

@@ -643,14 +643,14 @@ namespace RhinoNestKernel.Kernel
 
         public class Mvalue
         {
-            internal double m_fWidth;
-            internal double m_fLength;
-            internal double m_dLength;
-            internal double m_dAngle;
-            internal double m_dx;
-            internal double m_dy;
-            internal double m_fRight;
-            internal double m_fDown;
+            internal double Width;
+            internal double Height;
+            internal double Sin;
+            internal double Cos;
+            internal double DeltaMinX;
+            internal double DeltaMinY;
+            internal double DeltaMaxX;
+            internal double DeltaMaxY;
 
             public Mvalue()
             {

@@ -241,9 +241,9 @@ namespace RhinoNestKernel.Remap
                 Transform trans0 = Transform.PlaneToPlane(curvePlane, Plane.WorldXY);
                 bool calcTrans0 = workingCurve.Transform(trans0);
                 Transform trans00 = Transform.Identity;
-                // The Area criterion keeps the curve as it was laid on WorldXY. X and Y search for
+                // The None criterion keeps the curve as it was laid on WorldXY. X and Y search for
                 // the rotation with the smallest width or height.
-                if (Criterion != MinimizeCrtirion.Area)
+                if (Criterion != MinimizeCrtirion.None)
                 {
                     Plane optimal = GetOptimalPlane(workingCurve, Criterion == MinimizeCrtirion.X);
                     trans00 = Transform.PlaneToPlane(Plane.WorldXY, optimal);

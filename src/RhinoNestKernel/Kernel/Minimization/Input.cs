@@ -329,10 +329,10 @@ namespace RhinoNestKernel.Kernel.Minimization
                 Boolean flag0_0 = Int32.TryParse(FileContentsOnetoType[count++], NumberStyles.Integer, null, out p);
 
                 lobject.Outputs = null;
-                lobject.Weights = null;
+                lobject.Normals = null;
                 lobject.Centers = null;
                 lobject.Extents = null;
-                lobject.LayerCount = p;
+                lobject.PointCount = p;
 
                 // The character scan is moved to the token that count points at, and after the
                 // line is read, count advances by the number of tokens on that line.
@@ -342,13 +342,13 @@ namespace RhinoNestKernel.Kernel.Minimization
                 k = cbToParse;
 
                 // A part is skipped when its Type is 2, it has no points, or its Row is 0. Two
-                // tokens per point are stepped over, and LayerCount is set to 0 so that later
+                // tokens per point are stepped over, and PointCount is set to 0 so that later
                 // parts do not match against it.
                 if (lobject.Config.Type == 2 || p == 0 || lobject.Config.Row == 0)
                 {
                     for (j = 0; j < p; j++)
                         count += 2;
-                    lobject.LayerCount = 0;
+                    lobject.PointCount = 0;
                     continue;
                 }
 
@@ -393,7 +393,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                 // FIND MATCHING FIRST SHAPE
                 for (j0 = i - 1; j0 >= 0; j0--) // check all previous shapes
                 {
-                    if (mloadsheet[j0].LayerCount == p)
+                    if (mloadsheet[j0].PointCount == p)
                     {
                         // check all points are identical
                         for (k0 = 0; k0 < p; k0++)
@@ -411,12 +411,12 @@ namespace RhinoNestKernel.Kernel.Minimization
                         {
                             lobject.Outputs = mloadsheet[j0].Outputs;
                             // With order 0 only the outline is shared. Otherwise the centers,
-                            // extents and weights of the earlier part are shared as well.
+                            // extents and normals of the earlier part are shared as well.
                             if (order == 0)
                                 break;
                             lobject.Centers = mloadsheet[j0].Centers;
                             lobject.Extents = mloadsheet[j0].Extents;
-                            lobject.Weights = mloadsheet[j0].Weights;
+                            lobject.Normals = mloadsheet[j0].Normals;
                             break;
                         }
                     }

@@ -47,65 +47,65 @@ namespace RhinoNestKernel.Kernel.Minimization
 
 			for (i = Lmin.iterationCount; i < Lmin.startIndex; i++)
 			{
-				if (parts[i].Parameters.Kind != 2)
+				if (parts[i].Config.Type != 2)
 				{
-					if (parts[i].Parameters.Slot != 32000)
+					if (parts[i].Config.Row != 32000)
 					{
 						if (parts[i].PointCount != 0)
 						{
-							a1 = parts[i].Parameters.VariableIndices;
+							a1 = parts[i].Config.VertexIndices;
 							for (j = 0; j < i; j++)
 							{
-								if (parts[i].Parameters.CaseId != parts[j].Parameters.CaseId)
+								if (parts[i].Config.Index != parts[j].Config.Index)
 								{
-									if (parts[j].Parameters.Kind != 2)
+									if (parts[j].Config.Type != 2)
 									{
 										if (parts[j].PointCount != 0)
 										{
-											if (parts[j].Parameters.Slot != 32000)
+											if (parts[j].Config.Row != 32000)
 											{
-												// Two parts that both have Kind 0 never get a cut
+												// Two parts that both have Type 0 never get a cut
 												// between them.
-												if (parts[i].Parameters.Kind == 0
+												if (parts[i].Config.Type == 0
 															&&
-														parts[j].Parameters.Kind == 0
+														parts[j].Config.Type == 0
 													)
 												{
 													continue;
 												}
-												// A part whose Excluded list holds the other part's
-												// GroupId is never cut against it; both directions
+												// A part whose EdgeIndices list holds the other part's
+												// Column is never cut against it; both directions
 												// are checked.
-												if (parts[i].Parameters.Count > 0)
+												if (parts[i].Config.Count > 0)
 												{
-													for (c = 0; c < parts[i].Parameters.Count; c++)
+													for (c = 0; c < parts[i].Config.Count; c++)
 													{
-														if (parts[i].Parameters.Excluded[c] == parts[j].Parameters.GroupId)
+														if (parts[i].Config.EdgeIndices[c] == parts[j].Config.Column)
 														{
 															break;
 														}
 													}
-													if (c < parts[i].Parameters.Count)
+													if (c < parts[i].Config.Count)
 													{
 														continue;
 													}
 												}
-												if (parts[j].Parameters.Count > 0)
+												if (parts[j].Config.Count > 0)
 												{
-													for (c = 0; c < parts[j].Parameters.Count; c++)
+													for (c = 0; c < parts[j].Config.Count; c++)
 													{
-														if (parts[j].Parameters.Excluded[c] == parts[i].Parameters.GroupId)
+														if (parts[j].Config.EdgeIndices[c] == parts[i].Config.Column)
 														{
 															break;
 														}
 													}
-													if (c < parts[j].Parameters.Count)
+													if (c < parts[j].Config.Count)
 													{
 														continue;
 													}
 												}
 
-												b1 = parts[j].Parameters.VariableIndices;
+												b1 = parts[j].Config.VertexIndices;
 
 												for (c = 0; c < 2; c++)
 												{
@@ -120,14 +120,14 @@ namespace RhinoNestKernel.Kernel.Minimization
 																-
 																baseValues[b1[c]]
 																+
-																parts[i].Offsets[c] * baseValues[a1[2]]
+																parts[i].Centers[c] * baseValues[a1[2]]
 																-
-																parts[j].Offsets[c] * baseValues[b1[2]]
+																parts[j].Centers[c] * baseValues[b1[2]]
 																)
 															-
-															parts[i].Margins[c] * baseValues[a1[2]]
+															parts[i].Extents[c] * baseValues[a1[2]]
 															-
-															parts[j].Margins[c] * baseValues[b1[2]]
+															parts[j].Extents[c] * baseValues[b1[2]]
 															>
 															Lmin.pairBuffer[c]
 														)
@@ -221,7 +221,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 			// no active limits or when both scale variables lie outside the basis dimension.
 			if (tj[3] > Lmin.bestObjective)
 			{
-				if (Lmin.activeCount == 0 || Lmin.layoutObjects[p1].Parameters.VariableIndices[2] >= Lmin.dimension && Lmin.layoutObjects[p2].Parameters.VariableIndices[2] >= Lmin.dimension)
+				if (Lmin.activeCount == 0 || Lmin.layoutObjects[p1].Config.VertexIndices[2] >= Lmin.dimension && Lmin.layoutObjects[p2].Config.VertexIndices[2] >= Lmin.dimension)
 					return;
 			}
 
@@ -236,12 +236,12 @@ namespace RhinoNestKernel.Kernel.Minimization
 			if (c > 0)
 			{
 				tj[4] = -Lmin.layoutObjects[p1].Normals[a][2];
-				tj[5] = -ddot(Lmin.layoutObjects[p1].Normals[a], Lmin.layoutObjects[p2].Vertices[b]);
+				tj[5] = -ddot(Lmin.layoutObjects[p1].Normals[a], Lmin.layoutObjects[p2].Outputs[b]);
 			}
 			else
 			{
 				tj[4] = -Lmin.layoutObjects[p2].Normals[a][2];
-				tj[5] = -ddot(Lmin.layoutObjects[p2].Normals[a], Lmin.layoutObjects[p1].Vertices[b]);
+				tj[5] = -ddot(Lmin.layoutObjects[p2].Normals[a], Lmin.layoutObjects[p1].Outputs[b]);
 			}
 			FillCutRow(np, tj);
 			np.Next = nd.Next;
@@ -267,23 +267,23 @@ namespace RhinoNestKernel.Kernel.Minimization
 			double[] q = new double[4];
 			var parts = Lmin.layoutObjects;
 
-			q[0] = Lmin.baseValues[parts[p1].Parameters.VariableIndices[0]]
+			q[0] = Lmin.baseValues[parts[p1].Config.VertexIndices[0]]
 				-
-				Lmin.baseValues[parts[p2].Parameters.VariableIndices[0]];
-			q[1] = Lmin.baseValues[parts[p1].Parameters.VariableIndices[1]]
+				Lmin.baseValues[parts[p2].Config.VertexIndices[0]];
+			q[1] = Lmin.baseValues[parts[p1].Config.VertexIndices[1]]
 				-
-				Lmin.baseValues[parts[p2].Parameters.VariableIndices[1]];
-			q[2] = Lmin.baseValues[parts[p2].Parameters.VariableIndices[2]];
-			q[3] = Lmin.baseValues[parts[p1].Parameters.VariableIndices[2]];
+				Lmin.baseValues[parts[p2].Config.VertexIndices[1]];
+			q[2] = Lmin.baseValues[parts[p2].Config.VertexIndices[2]];
+			q[3] = Lmin.baseValues[parts[p1].Config.VertexIndices[2]];
 
-			FindMinimumRatio(parts[p2].Normals, parts[p2].PointCount, parts[p1].PointCount, -1, tj, q, ref limit, ref h, ref l, ref rp, parts[p1].Vertices);
+			FindMinimumRatio(parts[p2].Normals, parts[p2].PointCount, parts[p1].PointCount, -1, tj, q, ref limit, ref h, ref l, ref rp, parts[p1].Outputs);
 			// The second pass measures the edges of p1 against the vertices of p2, so the centre
 			// difference flips sign and the two scale values swap.
 			q[0] = -q[0];
 			q[1] = -q[1];
-			q[2] = Lmin.baseValues[parts[p1].Parameters.VariableIndices[2]];
-			q[3] = Lmin.baseValues[parts[p2].Parameters.VariableIndices[2]];
-			FindMinimumRatio(parts[p1].Normals, parts[p1].PointCount, parts[p2].PointCount, 1, tj, q, ref limit, ref h, ref l, ref rp, parts[p2].Vertices);
+			q[2] = Lmin.baseValues[parts[p1].Config.VertexIndices[2]];
+			q[3] = Lmin.baseValues[parts[p2].Config.VertexIndices[2]];
+			FindMinimumRatio(parts[p1].Normals, parts[p1].PointCount, parts[p2].PointCount, 1, tj, q, ref limit, ref h, ref l, ref rp, parts[p2].Outputs);
 		}
 
 		/// <summary>
@@ -364,8 +364,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 			double[] current = new double[4];
 			double[] delta = new double[4];
 			var parts = Lmin.layoutObjects;
-			List<int> ia = parts[cr.Height].Parameters.VariableIndices;
-			List<int> ib = parts[cr.Channels].Parameters.VariableIndices;
+			List<int> ia = parts[cr.Height].Config.VertexIndices;
+			List<int> ib = parts[cr.Channels].Config.VertexIndices;
 			int degenerate = 0;
 			double[] sum = new double[2];
 
@@ -386,8 +386,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 				lead = cr.Channels;
 				follow = cr.Height;
 			}
-			ia = parts[lead].Parameters.VariableIndices;
-			ib = parts[follow].Parameters.VariableIndices;
+			ia = parts[lead].Config.VertexIndices;
+			ib = parts[follow].Config.VertexIndices;
 			current[2] = Lmin.baseValues[ia[2]];
 			current[3] = Lmin.baseValues[ib[2]];
 			delta[2] = -Lmin.slackValues[ia[2]];
@@ -504,8 +504,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 			double[] edge = new double[2];
 			var parts = Lmin.layoutObjects;
 
-			edge[0] = parts[second].Vertices[nextColumn][0] - parts[second].Vertices[column][0];
-			edge[1] = parts[second].Vertices[nextColumn][1] - parts[second].Vertices[column][1];
+			edge[0] = parts[second].Outputs[nextColumn][0] - parts[second].Outputs[column][0];
+			edge[1] = parts[second].Outputs[nextColumn][1] - parts[second].Outputs[column][1];
 			// The new edge pair is rejected when the other part's edge turns outward along this
 			// normal, since the cut would not hold along it.
 			if (ddot(parts[first].Normals[row], edge.ToList()) > 0d)
@@ -515,7 +515,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 			tj[0] = sign * parts[first].Normals[row][0];
 			tj[1] = sign * parts[first].Normals[row][1];
 			tj[4] = -parts[first].Normals[row][2];
-			tj[5] = -ddot(parts[first].Normals[row], parts[second].Vertices[column]);
+			tj[5] = -ddot(parts[first].Normals[row], parts[second].Outputs[column]);
 
 			double trialValue = tj[0] * trial[0] + tj[1] * trial[1] + tj[4] * trial[branchCount] + tj[5] * trial[otherBranch];
 			if (trialValue < -Lmin.tolerance)
@@ -562,8 +562,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 			{
 				return;
 			}
-			List<int> u = Lmin.layoutObjects[cs.Height].Parameters.VariableIndices;
-			List<int> d = Lmin.layoutObjects[cs.Channels].Parameters.VariableIndices;
+			List<int> u = Lmin.layoutObjects[cs.Height].Config.VertexIndices;
+			List<int> d = Lmin.layoutObjects[cs.Channels].Config.VertexIndices;
 			int n = 0;
 			int po;
 			int r;
@@ -679,12 +679,12 @@ namespace RhinoNestKernel.Kernel.Minimization
 			degenerate = 0;
 			double x1, x2, y1, y2;
 			var parts = Lmin.layoutObjects;
-			double o = -sign * trial[0] + parts[second].Vertices[column][0] * trial[3];
-			double p = -sign * trial[1] + parts[second].Vertices[column][1] * trial[3];
-			x1 = o - parts[first].Vertices[lastIndex][0] * trial[2];
-			y1 = p - parts[first].Vertices[lastIndex][1] * trial[2];
-			x2 = o - parts[first].Vertices[nextIndex][0] * trial[2];
-			y2 = p - parts[first].Vertices[nextIndex][1] * trial[2];
+			double o = -sign * trial[0] + parts[second].Outputs[column][0] * trial[3];
+			double p = -sign * trial[1] + parts[second].Outputs[column][1] * trial[3];
+			x1 = o - parts[first].Outputs[lastIndex][0] * trial[2];
+			y1 = p - parts[first].Outputs[lastIndex][1] * trial[2];
+			x2 = o - parts[first].Outputs[nextIndex][0] * trial[2];
+			y2 = p - parts[first].Outputs[nextIndex][1] * trial[2];
 			double q;
 			// The axis with the larger spread is used so the sign tests do not rest on near-zero
 			// values.
@@ -692,13 +692,13 @@ namespace RhinoNestKernel.Kernel.Minimization
 			{
 				o = x1;
 				p = x2;
-				q = parts[first].Vertices[nextIndex][0] - parts[first].Vertices[lastIndex][0];
+				q = parts[first].Outputs[nextIndex][0] - parts[first].Outputs[lastIndex][0];
 			}
 			else
 			{
 				o = y1;
 				p = y2;
-				q = parts[first].Vertices[nextIndex][1] - parts[first].Vertices[lastIndex][1];
+				q = parts[first].Outputs[nextIndex][1] - parts[first].Outputs[lastIndex][1];
 			}
 			if (Division.IsNearZero(o) || Division.IsNearZero(p))
 			{
@@ -1063,33 +1063,33 @@ namespace RhinoNestKernel.Kernel.Minimization
 					for (k = 0; k < Lmin.solutionCount; k++)
 					{
 						var part = Lmin.parameters[k];
-						if (part.Slot != 32000)
+						if (part.Row != 32000)
 						{
-							if (part.Kind != 2)
+							if (part.Type != 2)
 							{
-								shift = Lmin.currentValues[part.VariableIndices[l]] - Lmin.bestValues[part.VariableIndices[l]];
-								turn = Lmin.currentValues[part.VariableIndices[2]] - Lmin.bestValues[part.VariableIndices[2]];
-								m = shift + part.Margins[l][0] * turn;
+								shift = Lmin.currentValues[part.VertexIndices[l]] - Lmin.bestValues[part.VertexIndices[l]];
+								turn = Lmin.currentValues[part.VertexIndices[2]] - Lmin.bestValues[part.VertexIndices[2]];
+								m = shift + part.Bounds[l][0] * turn;
 								if (lo > m)
 								{
 									lo = m;
 								}
 								if (Lmin.activeCount > 0)
 								{
-									m = shift + part.UpperLimits[l] * turn;
+									m = shift + part.Minimums[l] * turn;
 								}
 								if (hi < m)
 								{
 									hi = m;
 								}
-								m = shift + part.Margins[l][1] * turn;
+								m = shift + part.Bounds[l][1] * turn;
 								if (hi < m)
 								{
 									hi = m;
 								}
 								if (Lmin.activeCount > 0)
 								{
-									m = shift + part.LowerLimits[l] * turn;
+									m = shift + part.Maximums[l] * turn;
 								}
 								if (lo > m)
 								{
@@ -1155,33 +1155,33 @@ namespace RhinoNestKernel.Kernel.Minimization
 				for (k = 0; k < Lmin.solutionCount; k++)
 				{
 					var part = Lmin.parameters[k];
-					if (part.Slot != 32000)
+					if (part.Row != 32000)
 					{
-						if (part.Kind != 2)
+						if (part.Type != 2)
 						{
-							double shift = slackValues[part.VariableIndices[l]];
-							double turn = slackValues[part.VariableIndices[2]];
-							m = shift + part.Margins[l][0] * turn;
+							double shift = slackValues[part.VertexIndices[l]];
+							double turn = slackValues[part.VertexIndices[2]];
+							m = shift + part.Bounds[l][0] * turn;
 							if (lo > m)
 							{
 								lo = m;
 							}
 							if (Lmin.activeCount > 0)
 							{
-								m = shift + part.UpperLimits[l] * turn;
+								m = shift + part.Minimums[l] * turn;
 							}
 							if (hi < m)
 							{
 								hi = m;
 							}
-							m = shift + part.Margins[l][1] * turn;
+							m = shift + part.Bounds[l][1] * turn;
 							if (hi < m)
 							{
 								hi = m;
 							}
 							if (Lmin.activeCount > 0)
 							{
-								m = shift + part.LowerLimits[l] * turn;
+								m = shift + part.Maximums[l] * turn;
 							}
 							if (lo > m)
 							{

@@ -694,7 +694,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 			// with none is left unchanged.
 			if (!skipFiltering)
 			{
-				ValuesRhinoNest.ProgressStateValue.Initialize(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex, ref ValuesRhinoNest.DefaultSheet, ref ValuesRhinoNest.Values.Margin, ref ValuesRhinoNest.Origin, ref ValuesRhinoNest.Strips);
+				ValuesRhinoNest.ProgressStateValue.ExportStrips(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex, ref ValuesRhinoNest.DefaultSheet, ref ValuesRhinoNest.Values.Margin, ref ValuesRhinoNest.Origin, ref ValuesRhinoNest.Strips);
 				int endpos = ValuesRhinoNest.BestIndex + 3;
 				for (int i = 0; i < objects.Count; i++)
 				{
@@ -806,7 +806,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 				current.Outline.Next = side;
 				head.Next = current.Next;
 			}
-			ValuesRhinoNest.ProgressStateValue.Initialize(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex, ref ValuesRhinoNest.DefaultSheet, ref ValuesRhinoNest.Values.Margin, ref ValuesRhinoNest.Origin, ref ValuesRhinoNest.Strips);
+			ValuesRhinoNest.ProgressStateValue.ExportStrips(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex, ref ValuesRhinoNest.DefaultSheet, ref ValuesRhinoNest.Values.Margin, ref ValuesRhinoNest.Origin, ref ValuesRhinoNest.Strips);
 			int endpos = ValuesRhinoNest.BestIndex + 3;
 			for (int i = 0; i < objects.Count; i++)
 			{

@@ -21,7 +21,7 @@ namespace RhinoNestKernel.Kernel.Nesting
             // first result counts as better.
             if (ValuesRhinoNest.Values.ColumnCount == 0)
             {
-                Permutation.Permutine();
+                Permutation.Initialize();
                 ValuesRhinoNest.Values.NewResultCount = ValuesRhinoNest.Values.ResultIndex;
                 ValuesRhinoNest.Values.InitialAngle = 0;
                 ValuesRhinoNest.Values.MaxAngle = 0;
@@ -29,9 +29,9 @@ namespace RhinoNestKernel.Kernel.Nesting
                 ValuesRhinoNest.Values.StartTicks = long.MaxValue;
                 ValuesRhinoNest.Values.TotalTicks = long.MaxValue;
             }
-            if (ValuesRhinoNest.Values.Attempts == 0 && Permutation.Select_Pivot() == 0)
+            if (ValuesRhinoNest.Values.Attempts == 0 && Permutation.NextPermutation() == 0)
             {
-                Permutation.Pivot_1();
+                Permutation.Mutate();
             }
             // With SkipCount set, Attempts 0 to 4 map in turn to the strategies 0, 3, 1, 2 and 4.
             if (ValuesRhinoNest.SkipCount > 0)
@@ -913,7 +913,7 @@ namespace RhinoNestKernel.Kernel.Nesting
             }
             // Sheet and strip state is rebuilt before every pass so earlier placements do not
             // carry over.
-            ValuesRhinoNest.ProgressStateValue.Initialize(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex,
+            ValuesRhinoNest.ProgressStateValue.ExportState(ref ValuesRhinoNest.StartIndex, ref ValuesRhinoNest.BestIndex,
                 ref ValuesRhinoNest.DefaultSheet, ref ValuesRhinoNest.Values.Margin, ref ValuesRhinoNest.Origin,
                 ref ValuesRhinoNest.Strips, ref ValuesRhinoNest.Values.Evaluators);
             ValuesRhinoNest.Values.ElapsedTicks = 0L;

@@ -533,9 +533,11 @@ namespace RhinoNestKernel.Kernel.Sheet
                 }
             }
 
-            // The stored SheetBox is not refreshed here, so LenX and LenY keep returning the old
-            // size until the box is set again.
+            // The box and the cached area are refreshed from the new outline, so LenX, LenY and
+            // AreaFromCurve give the new size.
             OriginalCurve = _originalCurvePolyline.ToNurbsCurve().DuplicateCurve();
+            SheetBox = OriginalCurve.GetBoundingBox(true);
+            _areaFromCurve = -1;
         }
 
         /// <summary>

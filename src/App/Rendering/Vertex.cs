@@ -1,0 +1,4 @@
+namespace App.Rendering {
+    internal class Vertex {
+    }
+}
