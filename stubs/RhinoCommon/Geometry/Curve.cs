@@ -223,11 +223,16 @@ namespace Rhino.Geometry
     {
       if (!IsClosed) return false;
       Interval d = Domain;
-      if (t <= d.T0 + Tiny || t >= d.T1 - Tiny) return true;
-      Curve a = SubCurve(t, d.T1), b = SubCurve(d.T0, t);
-      for (int i = 1; i < b.m_points.Count; i++) { a.m_points.Add(b.m_points[i]); a.m_t.Add(b.m_t[i] + d.Length); }
-      a.m_points[a.m_points.Count - 1] = a.m_points[0];
-      m_points = a.m_points; m_t = a.m_t;
+      // the parameters of a closed curve repeat with the domain's length; the new domain starts at t
+      double k = d.T0 + ((t - d.T0) % d.Length + d.Length) % d.Length;
+      if (k > d.T0 + Tiny && k < d.T1 - Tiny)
+      {
+        Curve a = SubCurve(k, d.T1), b = SubCurve(d.T0, k);
+        for (int i = 1; i < b.m_points.Count; i++) { a.m_points.Add(b.m_points[i]); a.m_t.Add(b.m_t[i] + d.Length); }
+        a.m_points[a.m_points.Count - 1] = a.m_points[0];
+        m_points = a.m_points; m_t = a.m_t;
+      }
+      Domain = new Interval(t, t + d.Length);
       return true;
     }
 
