@@ -70,8 +70,8 @@ namespace App.Rendering
                 double end;
                 start = this.curve.Domain.ParameterAt(p.Item1);
                 end = this.curve.Domain.ParameterAt(p.Item2);
-                // Spans touching either end of the domain are skipped, as are spans that wrap
-                // across the seam.
+                // Spans touching either end of the domain are skipped; a span that wraps across
+                // the seam (start after end) is trimmed across it.
                 if ((start > this.curve.Domain.T0) && (end < this.curve.Domain.T1))
                 {
                     curveList.Add(this.curve.Trim(start, end));
