@@ -1660,6 +1660,7 @@ namespace App.Rendering
                 // here.
                 graphicsPath.AddString(character.ToString(CultureInfo.InvariantCulture), font.FontFamily, (int)font.Style, (float)textHeight, new PointF(0f, 0f), stringFormat);
                 System.Collections.Generic.List<Point3d> points = new System.Collections.Generic.List<Point3d>();
+                Point3d figureStart = Point3d.Unset;
                 System.Collections.Generic.List<Curve> segments = new System.Collections.Generic.List<Curve>();
                 for (int i = 0; i <= graphicsPath.PathPoints.Length - 1; i++)
                 {
@@ -1674,6 +1675,7 @@ namespace App.Rendering
                             {
                                 points.Clear();
                                 points.Add(point);
+                                figureStart = point;
                                 break;
                             }
 
@@ -1710,7 +1712,8 @@ namespace App.Rendering
 
                         // Any path-type byte other than 0, 1 or 3 (for example a point type with
                         // close or marker flags set) is treated as either a line end or a Bezier
-                        // control point, depending on how many points are pending.
+                        // control point, depending on how many points are pending. A close flag
+                        // (0x80) then adds a straight edge back to the figure's start point.
                         default:
                             {
                                 points.Add(point);
@@ -1727,6 +1730,10 @@ namespace App.Rendering
                                     segments.Add(line2);
                                     points.Clear();
                                     points.Add(point);
+                                }
+                                if ((pathType & 0x80) != 0 && point != figureStart)
+                                {
+                                    segments.Add(new LineCurve(point, figureStart));
                                 }
                                 break;
                             }

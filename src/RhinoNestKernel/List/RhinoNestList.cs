@@ -210,8 +210,7 @@ namespace RhinoNestKernel.List {
       }
       InputCurves = new List<Curve>();
       foreach (var geometry in InputGeometry) {
-        if (geometry == null)
-          continue;
+        if (geometry == null) { InputCurves.Add(null); continue; }
         // A Brep is labelled through its largest face boundary.
         if (geometry.ObjectType == Rhino.DocObjects.ObjectType.Brep) {
           InputCurves.Add(CurveConversion.GetLargestFaceBoundary(geometry as Brep));
@@ -219,8 +218,7 @@ namespace RhinoNestKernel.List {
         }
         Curve curve;
         List<Curve> duplicates;
-        if (!CurveConversion.TryGetSingleCurve(geometry, out curve, out duplicates))
-          continue;
+        if (!CurveConversion.TryGetSingleCurve(geometry, out curve, out duplicates)) { InputCurves.Add(null); continue; }
         InputCurves.Add(curve.DuplicateCurve());
       }
     }
