@@ -172,9 +172,9 @@ namespace RhinoNestKernel.Slice3D
                 {
                     // Extrusion runs upward by Distance, so each solid fills the gap up to the
                     // next layer.
-                    var extrude = Rhino.Geometry.Surface.CreateExtrusion(o, new Rhino.Geometry.Vector3d(0, 0, Parameters.Distance)).ToBrep();
+                    var extrude = Rhino.Geometry.Surface.CreateExtrusion(o, new Rhino.Geometry.Vector3d(0, 0, Parameters.Distance))?.ToBrep();
                     if (extrude == null)
-                        extrude = Rhino.Geometry.Surface.CreateExtrusion(o, new Rhino.Geometry.Vector3d(0, 0, Parameters.Distance)).ToBrep();
+                        extrude = Rhino.Geometry.Surface.CreateExtrusion(o, new Rhino.Geometry.Vector3d(0, 0, Parameters.Distance))?.ToBrep();
 
                     if (extrude != null)
                     {
