@@ -270,6 +270,10 @@ namespace RhinoNestKernel.Curves
 						{
 							newObject.ContainedGeometry.Add( _objects[ index ].ExternalCurve );
 							newObject.ContainedGeometry.AddRange( _objects[ index ].ContainedCurves );
+							if( !_curvesOnly )
+							{
+								_manager.AssignRootId( newObject.Id, _objects[ index ].Id );
+							}
 							_objects.RemoveAt( index );
 						}
 					}
@@ -297,10 +301,6 @@ namespace RhinoNestKernel.Curves
 						if( AllPointsInside( points, _objects[ j ].ExternalCurve ) )
 						{
 							_objects[ j ].ContainedGeometry.Add( _inputCurves[ curveIndex ] );
-							if( _curvesOnly )
-							{
-								break;
-							}
 							found = true;
 							break;
 						}
