@@ -214,11 +214,11 @@ namespace RhinoNestKernel.Kernel.Items
       }
       else
       {
-        // Several outlines are merged by a boolean union. A null result means the inputs could not
-        // be unioned, for example because they are open.
+        // Several outlines are merged by a boolean union. A null or empty result means the inputs
+        // could not be unioned, for example because they are open.
         var curves = Curve.CreateBooleanUnion(allCurves);
 
-        if (curves == null)
+        if (curves == null || curves.Length == 0)
         {
           throw new InvalidOperationException("Only closed curves are supported.");
         }
