@@ -131,6 +131,7 @@ namespace RhinoNestKernel.Curves
 			{
 				curves.Add( tuple.Item2 );
 			}
+			GroupObjects.Add( new RhinoNestObject( GroupObjects.Count, curves[0], curves ) );
 		}
 		private HashSet<Guid> _inputIds;
 

@@ -154,7 +154,7 @@ namespace RhinoNestKernel.Remap
                 bool isContained = sorter.SortGroups();
 
                 ListObjects.AddRange(sorter.GroupObjects);
-                List<GeometryBase> geometry = new List<GeometryBase>();
+                List<GeometryBase> geometry = ListObjects.Select(c => (GeometryBase)c.ExternalCurve).ToList();
                 Curve[] rhinoCurves;
                 for (int i = 0; i < ids.Count; i++)
                 {
@@ -172,6 +172,7 @@ namespace RhinoNestKernel.Remap
                     }
                 }
                 bool skip = CurveConversion.TryConvertToCurves(geometry, out rhinoCurves);
+                InputGeometry = geometry;
             }
             // Only the external curve of each grouped object becomes an input curve. Parts are
             // added later from ContainedCurves during Compute.
@@ -280,14 +281,14 @@ namespace RhinoNestKernel.Remap
                 bool finalTransform = bbox.Transform(zTrans);
                 List<GeometryBase> remainingObjects = new List<GeometryBase>();
                 List<Curve> containedCurves;
-                // Parts are only collected when more than one grouped object exists. Index 0 of
+                // Parts are only collected for the profiles that come from a group. Index 0 of
                 // ContainedCurves is skipped, and the rest count as holes or inner parts.
-                if (ListObjects?.Count > 1)
+                if (i < ListObjects?.Count)
                 {
                     containedCurves = ListObjects[i].ContainedCurves.ToList().Cast<Curve>().ToList();
                     for (int j = 1; j < containedCurves.Count; j++)
                     {
-                        remainingObjects.Add(containedCurves[j]);
+                        remainingObjects.Add(containedCurves[j].DuplicateCurve());
                     }
                 }
                 BoundingBox[] containedBoxes = new BoundingBox[remainingObjects.Count];
@@ -307,23 +308,25 @@ namespace RhinoNestKernel.Remap
                     containedOffsets[j] = Transform.Translation(Vector3d.ZAxis * (NegativeZ ? -containedBoxes[j].Max.Z : -containedBoxes[j].Min.Z));
                     remainingObjects[j].Transform(containedOffsets[j]);
                     containedBoxes[j].Transform(containedOffsets[j]);
+                    containedTransforms[j] = containedOffsets[j] * containedTransforms[j];
                 }
+                composite = zTrans * composite;
                 if (Flip[i])
                 {
                     Transform flipIt = Transform.Rotation(Math.PI, Vector3d.XAxis, bbox.Center);
                     gb.Transform(flipIt);
+                    workingCurve.Rotate(Math.PI, Vector3d.XAxis, new Point3d(bbox.Center.X, bbox.Center.Y, 0));
                     // Once flipped, the stored transform has to include the Z drop and the flip,
-                    // because the output geometry received both. The composite without the flip
-                    // leaves out zTrans.
+                    // because the output geometry received both.
                     composite = flipIt * zTrans * trans2 * trans1 * trans00 * trans0;
                     if (remainingObjects.Count > 0)
                     {
                         Transform[] rftransforms = new Transform[remainingObjects.Count];
                         for (int j = 0; j < remainingObjects.Count; j++)
                         {
-                            // Each part is flipped about its own box centre, not the profile's
-                            // centre, so a part keeps its own footprint.
-                            rftransforms[j] = Transform.Rotation(Math.PI, Vector3d.XAxis, containedBoxes[j].Center);
+                            // Each part is flipped about the profile's centre line, so it keeps its
+                            // place in the flipped profile, at the height of its own box centre.
+                            rftransforms[j] = Transform.Rotation(Math.PI, Vector3d.XAxis, new Point3d(bbox.Center.X, bbox.Center.Y, containedBoxes[j].Center.Z));
                             bool transform = remainingObjects[j].Transform(rftransforms[j]);
                             containedTransforms[j] = rftransforms[j] * containedOffsets[j] * trans2 * trans1 * trans00 * trans0;
                         }
