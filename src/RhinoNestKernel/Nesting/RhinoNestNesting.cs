@@ -182,14 +182,16 @@ namespace RhinoNestKernel.Nesting
 					{
 						RhinoNestObject obj = ObjectManager.Objects[result.ItemIdent];
 						if (obj.ResultOfHoles != null && obj.ResultOfHoles.Count > 0)
+						{
 							ResultKernel.OffsetHoles(result, obj.ResultOfHoles, ObjectManager.Objects, ref nested);
+							obj.ResultOfHoles = null;
+						}
 					}
 				}
 			}
 
 			results = nested.ToArray();
-			// Copies only NewResultCount entries, which must not exceed results.Length.
-			_nestingSheetResult.SetObjectResults(ValuesRhinoNest.Values.NewResultCount, results);
+			_nestingSheetResult.SetObjectResults(results.Length, results);
 			ValuesRhinoNest.Generation++;
 
 			return true;
@@ -225,6 +227,8 @@ namespace RhinoNestKernel.Nesting
 					if (other.Id != obj.Id && other.Parameters.RemainingCopies > 0)
 						candidates.Add(other);
 				}
+				if (candidates.Count == 0)
+					continue;
 
 				obj.ResultOfHoles = new List<ResultKernel>();
 

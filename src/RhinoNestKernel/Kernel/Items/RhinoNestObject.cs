@@ -449,9 +449,9 @@ namespace RhinoNestKernel.Kernel.Items
             break;
           }
 
-          // Containment is judged by the start point of the other curve only, which is enough when
+          // Containment is judged by the start point of the current curve only, which is enough when
           // the two curves do not intersect.
-          if (!curvesToVisit.Contains(j) && current.Contains(other.PointAtStart, Plane.WorldXY) == PointContainment.Inside)
+          if (!curvesToVisit.Contains(j) && other.Contains(current.PointAtStart, Plane.WorldXY) == PointContainment.Inside)
           {
             isOutermost = false;
 
@@ -470,7 +470,7 @@ namespace RhinoNestKernel.Kernel.Items
 
           var other = curves[j];
 
-          if (current.Contains(other.PointAtStart, Plane.WorldXY) == PointContainment.Inside)
+          if (other.Contains(current.PointAtStart, Plane.WorldXY) == PointContainment.Inside)
           {
             isOutermost = false;
 

@@ -164,24 +164,26 @@ namespace RhinoNestKernel.Kernel.Nesting
         }
 
         /// <summary>
-        /// Moves the hole results into the parent's frame by adding its position and angle,
-        /// recursing for holes nested inside holes, and appends them to o. The entries in h are
-        /// changed in place.
+        /// Moves copies of the hole results into the parent's frame by turning them by its angle
+        /// and adding its position, recursing for holes nested inside holes, and appends them to o.
+        /// The holes nested inside holes are used up, so each is placed once.
         /// </summary>
         internal static void OffsetHoles(ResultKernel r, List<ResultKernel> h, Dictionary<int, RhinoNestObject> rno, ref List<ResultKernel> o)
         {
-            foreach (ResultKernel sr in h)
+            foreach (ResultKernel hr in h)
             {
-                sr.X += r.X;
-                sr.Y += r.Y;
+                var sr = new ResultKernel(hr);
+                sr.X = r.X + hr.X * System.Math.Cos(r.Angle) - hr.Y * System.Math.Sin(r.Angle);
+                sr.Y = r.Y + hr.X * System.Math.Sin(r.Angle) + hr.Y * System.Math.Cos(r.Angle);
                 sr.Angle += r.Angle;
+                o.Add(sr);
                 var ro = rno[sr.ItemIdent];
                 if (ro.ResultOfHoles != null && ro.ResultOfHoles.Count > 0)
                 {
                     OffsetHoles(sr, ro.ResultOfHoles, rno, ref o);
+                    ro.ResultOfHoles = null;
                 }
             }
-            o.AddRange(h);
         }
 
         #endregion

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+using RhinoNestKernel.Kernel.Items;
+using RhinoNestKernel.Kernel.Sheet;
+using RhinoNestKernel.Nesting;
+using Xunit;
+
+namespace RhinoNestKernel.Tests
+{
+  /// <summary>Fill holes, fixed objects on the sheet and sheets that are not rectangles (job J2).</summary>
+  public class SheetOptionTests
+  {
+    static Curve Rect(double x, double y, double w, double h) { return ObjectManagerTests.Rectangle(x, y, w, h); }
+
+    static Curve Moved(Curve c, Transform t)
+    {
+      c = c.DuplicateCurve();
+      c.Transform(t);
+      return c;
+    }
+
+    static RhinoNestObject Plate(int copies)
+    {
+      // a 150 x 150 hole with a small closed curve inside it, which is not a hole of its own
+      var plate = Layout.Part(Rect(0, 0, 250, 250), copies);
+      plate.ContainedGeometry.Add(Rect(50, 50, 150, 150));
+      plate.ContainedGeometry.Add(new Arc(Plane.WorldXY, new Point3d(70, 70, 0), 8, 2 * Math.PI).ToNurbsCurve());
+      return plate;
+    }
+
+    [Fact]
+    public void FillHolesNestsSmallPartsInsideTheHolesOfOthers()
+    {
+      var om = new ObjectManager();
+      int plate = om.Add(Plate(2));
+      int small = om.Add(Layout.Part(Rect(0, 0, 60, 40), 3));
+      var p = Layout.Quick();
+      p.FillHoles = true;
+
+      var nesting = Layout.Nest(om, () => new RhinoNestSheet(1000, 500), p).Single();
+
+      Assert.Equal(0, om.TotalRemainingCopies());
+      var transforms = nesting.NestingSheetResult.GetObjectsTransforms(0);
+      Assert.Equal(5, Layout.Placed(om, nesting).Count);
+      var plates = transforms[plate].Select(t => Moved(om.Objects[plate].ExternalCurve, t)).ToList();
+      var holes = transforms[plate].Select(t => Moved(Rect(50, 50, 150, 150), t)).ToList();
+      var smalls = transforms[small].Select(t => Moved(om.Objects[small].ExternalCurve, t)).ToList();
+      var sheet = Layout.SheetOutline(nesting);
+      Layout.AssertValid(plates, sheet);
+      Layout.AssertValid(smalls, sheet);
+      foreach (Curve c in smalls)
+      {
+        Point3d[] points;
+        c.DivideByCount(16, true, out points);
+        Assert.Contains(holes, h => points.All(q => h.Contains(q) != PointContainment.Outside));
+      }
+    }
+
+    [Fact]
+    public void FillHolesWithNoOtherPartLeftStillNests()
+    {
+      var om = new ObjectManager();
+      int plate = om.Add(Plate(2));
+      om.Add(Layout.Part(Rect(0, 0, 60, 40), 0));
+      var p = Layout.Quick();
+      p.FillHoles = true;
+
+      var nesting = Layout.Nest(om, () => new RhinoNestSheet(1000, 500), p).Single();
+
+      Assert.Equal(new[] { plate, plate }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
+      Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
+    }
+  }
+}
