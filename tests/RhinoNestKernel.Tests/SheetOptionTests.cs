@@ -72,5 +72,36 @@ namespace RhinoNestKernel.Tests
       Assert.Equal(new[] { plate, plate }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
       Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
     }
+
+    [Fact]
+    public void NothingIsPlacedOnFixedObjects()
+    {
+      // a bar across the whole height of the sheet and a block; the part is drawn turned by 30
+      // degrees, and MinimizeArea turns it back square to the axes
+      var fixedObjects = new[] { Rect(100, 0, 60, 300), Rect(300, 150, 100, 150) };
+      var tilted = Rect(0, 0, 200, 40);
+      tilted.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin));
+      var om = new ObjectManager();
+      var part = Layout.Part(tilted, 5, ObjectOrientation.Fixed);
+      part.Parameters.Criterion = ObjectCriterion.MinimizeArea;
+      om.Add(part);
+      var p = Layout.Quick();
+      p.DistanceItemToItem = 1;
+      p.DistanceItemToSheet = 1;
+      Func<RhinoNestSheet> sheet = () =>
+      {
+        var s = new RhinoNestSheet(500, 300);
+        s.PermanentFixedObj.AddRange(fixedObjects.Select(c => c.DuplicateCurve()));
+        return s;
+      };
+
+      var nesting = Layout.Nest(om, sheet, p).Single();
+
+      var placed = Layout.Placed(om, nesting);
+      Assert.Equal(5, placed.Count);
+      Assert.All(placed, c => Assert.Equal(8000, c.GetBoundingBox(true).Diagonal.X * c.GetBoundingBox(true).Diagonal.Y, 0));
+      var move = nesting.NestingSheetResult.GetSheetTransform(0);
+      Layout.AssertValid(placed, Layout.SheetOutline(nesting), fixedObjects.Select(c => Moved(c, move)));
+    }
   }
 }

@@ -1618,15 +1618,13 @@ namespace App.Rendering
 		}
 
 		/// <summary>
-		/// This overload takes start points and direction vectors, and it unitizes the vectors
-		/// before solving. The solved parameters are therefore along unit directions, yet they are
-		/// tested against [0, 1]. The return codes are 0 for a crossing, 1 for touching ends that
-		/// run back on each other, and -1 otherwise.
+		/// This overload takes start points and segment vectors, so the solved parameters are
+		/// fractions of the segments, tested against [0, 1]. The return codes are 0 for a
+		/// crossing, 1 for touching ends that run back on each other, and -1 otherwise, touching
+		/// ends that do not run back included.
 		/// </summary>
 		private static int SegmentIntersection(Point2d p0, Vector2d v0, Point2d p1, Vector2d v1, ref Point2d intersection)
 		{
-			var l0 = v0.Unitize();
-			var l1 = v1.Unitize();
 			if (VectorsAreSimilar(p0+ v0, p1) ||
 					VectorsAreSimilar(p0+ v0, p1+ v1))
 			{
@@ -1637,6 +1635,7 @@ namespace App.Rendering
 					intersection = p0 + v0;
 					return 1;
 				}
+				return -1;
 			}
 			if (VectorsAreSimilar(p0, p1) ||
 					VectorsAreSimilar(p0, p1+ v1))
@@ -1647,6 +1646,7 @@ namespace App.Rendering
 					intersection = p0;
 					return 1;
 				}
+				return -1;
 			}
 
 			if (Math.Abs(Cross(v0, v1)) >= 0.000000001)

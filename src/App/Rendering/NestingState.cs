@@ -39,7 +39,7 @@ namespace App.Rendering
                 // deep-copied and the padding is rebuilt as nulls.
                 for (int i = 2; i < other.strips.Count - 1; i++)
                 {
-                    strips.Add(new Strip(other.strips[i]));
+                    strips.Add(other.strips[i] == null ? null : new Strip(other.strips[i]));
                 }
                 strips.Add(null);
             }
@@ -131,7 +131,7 @@ namespace App.Rendering
             for (int i = 0; i < count; i++)
             {
                 ev[i] = new Evaluate(evaluations[i]);
-                sp[i + 2] = new Strip(strips[i + 2]);
+                sp[i + 2] = strips[i + 2] == null ? null : new Strip(strips[i + 2]);
             }
             sp[count + 2] = null;
             evaluationList = ev.ToList();
@@ -156,7 +156,7 @@ namespace App.Rendering
             sp[1] = null;
             for (int i = 0; i < count; i++)
             {
-                sp[i + 2] = new Strip(strips[i + 2]);
+                sp[i + 2] = strips[i + 2] == null ? null : new Strip(strips[i + 2]);
             }
             sp[count + 2] = null;
             stripList = sp.ToList();
@@ -180,8 +180,7 @@ namespace App.Rendering
                 rowOffset = 0;
             }
             // temp is a new list holding the same Strip objects, so index Level here means stored
-            // row rowOffset + Level. Trimming a row in place also changes the shared strips, but a
-            // row whose first strip is unlinked changes only temp.
+            // row rowOffset + Level. A row's new first strip is written back to both lists.
             List<Strip> temp = strips.GetRange(rowOffset, strips.Count - rowOffset);
             for (int i = 0; i < placed.StripCount; i++)
             {
@@ -278,6 +277,7 @@ namespace App.Rendering
                             next = previous.Next;
                         }
                         temp[placed.Strips[i].Level] = stripHead.Next;
+                        strips[rowOffset + placed.Strips[i].Level] = stripHead.Next;
                     }
                 }
             }

@@ -1081,7 +1081,11 @@ namespace RhinoNestKernel.Kernel.Nesting
 
         private static bool localOptimization(List<MObject> parts)
         {
+            // The angle step set for the sheet outlives the reset, since the rotation search of
+            // the parts that follows divides by it.
+            var weight = ValuesRhinoNest.Values.Weight;
             ValuesRhinoNest.ResetValues();
+            ValuesRhinoNest.Values.Weight = weight;
             var area_trim = Optimization.CollectResultPaths(false, parts);
             var canceled = CanceledByUser;
             canceled?.Invoke(null, eventArgs);
