@@ -103,5 +103,28 @@ namespace RhinoNestKernel.Tests
       var move = nesting.NestingSheetResult.GetSheetTransform(0);
       Layout.AssertValid(placed, Layout.SheetOutline(nesting), fixedObjects.Select(c => Moved(c, move)));
     }
+
+    [Fact]
+    public void NothingIsPlacedOutsideANonRectangularSheet()
+    {
+      foreach (bool clockwise in new[] { false, true })
+      {
+        var l = new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(500, 0, 0), new Point3d(500, 200, 0), new Point3d(200, 200, 0),
+          new Point3d(200, 400, 0), new Point3d(0, 400, 0), new Point3d(0, 0, 0) }).ToNurbsCurve();
+        if (clockwise) l.Reverse();
+        var om = new ObjectManager();
+        om.Add(Layout.Part(Rect(0, 0, 80, 60), 12, ObjectOrientation.Fixed));
+        var p = Layout.Quick();
+        p.DistanceItemToSheet = 5;
+
+        var nesting = Layout.Nest(om, () => new RhinoNestSheet(l, Rhino.UnitSystem.None), p).Single();
+
+        var placed = Layout.Placed(om, nesting);
+        Assert.Equal(12, placed.Count);
+        var sheet = Layout.SheetOutline(nesting);
+        Layout.AssertValid(placed, sheet);
+        Assert.All(placed, c => Assert.True(Layout.MinGap(c, sheet) >= 5 - 0.05, "a part is closer than 5 to the sheet edge"));
+      }
+    }
   }
 }

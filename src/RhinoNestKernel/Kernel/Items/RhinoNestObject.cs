@@ -498,6 +498,12 @@ namespace RhinoNestKernel.Kernel.Items
 
       var centerCurve = this.ExternalCurve.DuplicateCurve();
 
+      // The top and bottom regions below are told apart for a counter-clockwise outline.
+      if (centerCurve.ClosedCurveOrientation(Plane.WorldXY) == CurveOrientation.Clockwise)
+      {
+        centerCurve.Reverse();
+      }
+
       var lengthCenter = max - min;
 
       // An offset is only needed when the sheet and item distances differ. For example, 5 and 3
@@ -506,7 +512,9 @@ namespace RhinoNestKernel.Kernel.Items
       {
         var diff = distanceSheetItem - distanceItemItem;
 
-        centerCurve = centerCurve.Offset(Plane.WorldXY, diff, 0.001, CurveOffsetCornerStyle.None)?.FirstOrDefault();
+        // A positive offset goes to the right of the counter-clockwise outline, outwards, so the
+        // outline is offset by -diff to shrink it by diff.
+        centerCurve = centerCurve.Offset(Plane.WorldXY, -diff, 0.001, CurveOffsetCornerStyle.None)?.FirstOrDefault();
 
         // If Offset yields nothing, scaling about the box centre is used instead. For example,
         // with min (0,0), max (10,10) and diff 1, the box shrinks to (1,1)–(9,9), so the factor is
