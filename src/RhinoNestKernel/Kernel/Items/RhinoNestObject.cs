@@ -850,9 +850,8 @@ namespace RhinoNestKernel.Kernel.Items
 
       var resultPointsList = new List<MObject>();
 
-      // A result's Side is used as an index into items after taking its absolute value. Side 0 is
-      // skipped, so items[0] never receives results. Side -3 and 3 both map to items[3], which
-      // must exist or the indexer throws.
+      // A result's Side is the part's id; its absolute value finds the part in items. Side 0 is
+      // skipped.
       if (Optimization.TryNestBatchCompact(ValuesRhinoNest.Values.Nesting, ref resultPointsList))
       {
         foreach (var result in resultPointsList)
@@ -866,12 +865,14 @@ namespace RhinoNestKernel.Kernel.Items
 
           if (index > 0)
           {
-            if (items[index].ConvertedNestingObject == null)
+            var item = items.Find(i => i.Id == index);
+
+            if (item.ConvertedNestingObject == null)
             {
-              items[index].ConvertedNestingObject = new List<MObject>();
+              item.ConvertedNestingObject = new List<MObject>();
             }
 
-            items[index].ConvertedNestingObject.Add(result);
+            item.ConvertedNestingObject.Add(result);
           }
         }
       }
@@ -972,7 +973,8 @@ namespace RhinoNestKernel.Kernel.Items
 
       var resultPointsList = new List<MObject>();
 
-      if (!Optimization.TryNestBatch(nestingObject, 1, ref resultPointsList, false))
+      // A part with a paired copy linked after it takes a second slot.
+      if (!Optimization.TryNestBatch(nestingObject, nestingObject.Next.Next == null ? 1 : 2, ref resultPointsList, false))
       {
         return false;
       }

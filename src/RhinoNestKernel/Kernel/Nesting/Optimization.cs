@@ -493,7 +493,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 			int primary = obj.Criterion / 15;
 			int secondary = obj.Criterion % 15;
 			// Primaries 1 to 4 work on a rotated copy so the original keeps its geometry. Its
-			// results are copied back further down.
+			// results are copied back further down. The other primaries work on the part itself.
 			if (!obj.AllowFlip && ((primary > 0) && (primary < 5)))
 			{
 				working = NestingObject.Rotate(obj, 0.0);
@@ -502,7 +502,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 			}
 			else
 			{
-				working = new NestingObject(obj);
+				working = obj;
 			}
 			if (!obj.AllowFlip)
 			{

@@ -113,7 +113,8 @@ namespace RhinoNestKernel.Kernel.Nesting
         internal static void CollectResults(ref Dictionary<int, RhinoNestObject> rno, out List<ResultKernel> o)
         {
             // Copies the new results from PreviousResults and takes one off the remaining count of
-            // each copy's source object.
+            // each copy's source object, and of its paired entry (Side negated), which counts the
+            // same copies.
             o = new List<ResultKernel>(ValuesRhinoNest.Values.NewResultCount);
             if (ValuesRhinoNest.Values.NewResultCount > 0)
                 for (int i = 0; i < ValuesRhinoNest.Values.NewResultCount; i++)
@@ -121,7 +122,9 @@ namespace RhinoNestKernel.Kernel.Nesting
                     o.Add(new ResultKernel(ValuesRhinoNest.Values.PreviousResults[i]));
                     // SourceIndex is used as a position in RemainingObjects, so it has to be read
                     // before any entries are removed below.
-                    ValuesRhinoNest.RemainingObjects[o[i].SourceIndex].Flag--;
+                    int side = System.Math.Abs(ValuesRhinoNest.RemainingObjects[o[i].SourceIndex].Side);
+                    foreach (var p in ValuesRhinoNest.RemainingObjects)
+                        if (System.Math.Abs(p.Side) == side) p.Flag--;
                 }
             var c = ValuesRhinoNest.RemainingObjects.Count;
 
@@ -130,7 +133,7 @@ namespace RhinoNestKernel.Kernel.Nesting
                 var p = ValuesRhinoNest.RemainingObjects[i];
                 // Every remaining count is pushed back to its RhinoNestObject, zero included,
                 // before finished entries are dropped.
-                rno[p.Side].Parameters.RemainingCopies = p.Flag;
+                rno[System.Math.Abs(p.Side)].Parameters.RemainingCopies = p.Flag;
                 if (p.Flag == 0)
                 {
                     // Both the bound and i are lowered after RemoveAt, so the element that moves

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Rhino.Geometry;
+using RhinoNestKernel.Kernel.Items;
+using RhinoNestKernel.Kernel.Nesting;
+using RhinoNestKernel.Kernel.Sheet;
+using RhinoNestKernel.Nesting;
+using Xunit;
+
+namespace RhinoNestKernel.Tests
+{
+  public class NestingOptionTests
+  {
+    static Curve Outline(params double[] xy)
+    {
+      var points = new List<Point3d>();
+      for (int i = 0; i < xy.Length; i += 2) points.Add(new Point3d(xy[i], xy[i + 1], 0));
+      points.Add(points[0]);
+      return new Polyline(points).ToNurbsCurve();
+    }
+
+    // small against the sheet, so that the centre criteria, which scan many columns, stay quick
+    static readonly Curve LShape = Outline(0, 0, 30, 0, 30, 9, 9, 9, 9, 24, 0, 24);
+    static readonly Curve Triangle = Outline(0, 0, 15, 0, 0, 9);
+
+    /// <summary>Nests two L's and two triangles on 1000 x 600 sheets; every copy is placed, validly.</summary>
+    static List<ResultKernel> NestCompletely(ObjectCriterion criterion, Action<RhinoNestNestingParameters> set)
+    {
+      var om = new ObjectManager();
+      foreach (var part in new[] { Layout.Part(LShape.DuplicateCurve(), 2), Layout.Part(Triangle.DuplicateCurve(), 2) })
+      {
+        part.Parameters.Criterion = criterion;
+        om.Add(part);
+      }
+      var p = Layout.Quick();
+      p.LimitVariants = 1;
+      set(p);
+      var sheets = Layout.Nest(om, () => new RhinoNestSheet(1000, 600), p);
+
+      Assert.Equal(0, om.TotalRemainingCopies());
+      foreach (var nesting in sheets)
+        Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
+      var results = sheets.SelectMany(s => s.NestingSheetResult.ObjectsResults).ToList();
+      Assert.Equal(4, results.Count);
+      return results;
+    }
+
+    static string Text(List<ResultKernel> results)
+    {
+      return string.Join(";", results.Select(r => string.Format("{0} {1:0.#} {2:0.#} {3:0.##}", r.ItemIdent, r.X, r.Y, r.Angle)));
+    }
+
+    [Fact]
+    public void AutomaticModeAndEveryCriterionGiveCompleteLayouts()
+    {
+      var plain = NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => { });
+      NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => p.AutomaticNesting = true);
+
+      for (var criterion = ObjectCriterion.OnlySearchForAngleForLattice; criterion <= ObjectCriterion.PerimeterPairWithMinimalAreaOfRectangularHullConstructPair; criterion++)
+      {
+        var results = NestCompletely(criterion, p => { });
+        if (criterion <= ObjectCriterion.ConstructLatticePlacement)
+        {
+          // a lattice keeps all copies of a part at its one angle, or that angle turned half a turn
+          foreach (var part in results.GroupBy(r => r.ItemIdent))
+            Assert.Single(part.Select(r => Math.Round(Math.Cos(2 * r.Angle), 3)).Distinct());
+        }
+        else
+          Assert.NotEqual(Text(plain), Text(results)); // the constructed pair is placed as one
+      }
+
+      // MinX is the plain run above; MinPerimeterOfNested is left out, it places nothing (see the
+      // issue's note)
+      foreach (GlobalNestingCriterion global in Enum.GetValues(typeof(GlobalNestingCriterion)))
+        if (global != GlobalNestingCriterion.MinX && global != GlobalNestingCriterion.MinPerimeterOfNested)
+          NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => p.Criterion = global);
+    }
+  }
+}
