@@ -71,11 +71,93 @@ namespace RhinoNestKernel.Tests
           Assert.NotEqual(Text(plain), Text(results)); // the constructed pair is placed as one
       }
 
-      // MinX is the plain run above; MinPerimeterOfNested is left out, it places nothing (see the
-      // issue's note)
+      // MinX is the plain run above; MinPerimeterOfNested is left out: it places nothing (noted on
+      // the issue)
       foreach (GlobalNestingCriterion global in Enum.GetValues(typeof(GlobalNestingCriterion)))
         if (global != GlobalNestingCriterion.MinX && global != GlobalNestingCriterion.MinPerimeterOfNested)
           NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => p.Criterion = global);
+    }
+
+    class Reports : List<double>, IProgress<double>
+    {
+      public void Report(double value) { Add(value); }
+    }
+
+    [Fact]
+    public void NestAsyncReportsEachSheetAndStopsWhenCancelled()
+    {
+      foreach (bool cancel in new[] { false, true })
+      {
+        // four 120 x 80 copies fit a 250 x 170 sheet: nine take three sheets
+        var om = new ObjectManager();
+        var part = Layout.Part(ObjectManagerTests.Rectangle(0, 0, 120, 80), 9, ObjectOrientation.Fixed);
+        om.Add(part);
+        om.ApplyIds();
+        ValuesRhinoNest.ResetInitialValues();
+        var sheet = new RhinoNestSheet(250, 170);
+        var partials = new List<PartialResult>();
+        var reports = new Reports();
+        using (var cts = new CancellationTokenSource())
+        {
+          var full = new RhinoNestNestingFull();
+          full.OnNestingPartialResult += (s, e) => { partials.Add(e); if (cancel) cts.Cancel(); };
+          full.NestAsync(om, sheet, Layout.Quick(), cts.Token, reports).Wait();
+        }
+
+        Assert.Equal(cancel ? new[] { 4 } : new[] { 4, 4, 1 }, partials.Select(r => r.Panel.Count));
+        Assert.Equal(cancel ? new[] { 5 / 9.0 } : new[] { 5 / 9.0, 1 / 9.0, 0 }, reports); // copies left over all copies
+        Assert.Equal(cancel ? 5 : 0, om.TotalRemainingCopies());
+        foreach (var r in partials)
+        {
+          Assert.Same(sheet, r.Sheet);
+          Layout.AssertValid(r.Panel.Select(k =>
+          {
+            Curve c = part.ExternalCurve.DuplicateCurve();
+            c.Transform(Transform.Translation(k.X, k.Y, 0) * Transform.Rotation(k.Angle, Vector3d.ZAxis, Point3d.Origin));
+            return c;
+          }).ToList(), sheet.OriginalCurve);
+        }
+      }
+    }
+
+    [Fact]
+    public void CancelStopsARunAndALaterRunStillWorks()
+    {
+      int run = 0, progress = 0, nested = 0;
+      EventHandler<RhinoNestEventArgs> onProgress = (s, e) => { progress++; nested = Math.Max(nested, e.NestedObjects); };
+      EventHandler<RhinoNestEventArgs> onPacking = (s, e) => e.Cancel |= run == 0;
+      EventHandler<RhinoNestEventArgs> onOptimization = (s, e) => e.Cancel |= run == 1;
+      Packing.OnProgressChanged += onProgress;
+      Packing.CanceledByUser += onPacking;
+      Optimization.CanceledByUser += onOptimization;
+      try
+      {
+        // run 0 is cancelled in the packing, run 1 while the parts are prepared, run 2 not
+        for (run = 0; run < 3; run++)
+        {
+          var om = new ObjectManager();
+          om.Add(Layout.Part(LShape.DuplicateCurve(), 4));
+          var p = Layout.Quick();
+          progress = nested = 0;
+          var sheets = Layout.Nest(om, () => new RhinoNestSheet(1000, 600), p);
+          if (run < 2)
+          {
+            Assert.Empty(sheets);
+            Assert.Equal(4, om.TotalRemainingCopies());
+            continue;
+          }
+          Assert.Equal(0, om.TotalRemainingCopies());
+          Layout.AssertValid(Layout.Placed(om, sheets.Single()), Layout.SheetOutline(sheets.Single()));
+          Assert.True(progress >= p.LimitVariants, "progress is reported after every pass");
+          Assert.Equal(4, nested);
+        }
+      }
+      finally
+      {
+        Packing.OnProgressChanged -= onProgress;
+        Packing.CanceledByUser -= onPacking;
+        Optimization.CanceledByUser -= onOptimization;
+      }
     }
   }
 }

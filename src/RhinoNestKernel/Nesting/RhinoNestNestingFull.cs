@@ -38,7 +38,7 @@ namespace RhinoNestKernel.Nesting {
         /// touch UI must marshal themselves. Cancellation ends the loop without throwing, so the
         /// task completes normally.
         /// </summary>
-        internal async Task NestAsync(ObjectManager objMan, RhinoNestSheet sheet, RhinoNestNestingParameters parameters, CancellationToken cancelToken, IProgress<double> progress = null) {
+        public async Task NestAsync(ObjectManager objMan, RhinoNestSheet sheet, RhinoNestNestingParameters parameters, CancellationToken cancelToken, IProgress<double> progress = null) {
             await Task.Run(() => {
                 // If total is zero, the progress ratio below becomes NaN.
                 var total = objMan.TotalCopies();

@@ -12,7 +12,7 @@ namespace RhinoNestKernel.Kernel.Nesting
     {
         public static event EventHandler<RhinoNestEventArgs> OnProgressChanged;
         public static event EventHandler<RhinoNestEventArgs> CanceledByUser;
-        private static RhinoNestEventArgs eventArgs = new RhinoNestEventArgs();
+        internal static RhinoNestEventArgs eventArgs = new RhinoNestEventArgs();
 
         internal static void RunNestingStep()
         {
@@ -119,10 +119,10 @@ namespace RhinoNestKernel.Kernel.Nesting
 
         internal static bool ProcessIteration()
         {
-            // This local holds the cancel handler under the progress name, so both Invoke calls
-            // here raise CanceledByUser. Handlers set eventArgs.Cancel to stop the run.
-            EventHandler<RhinoNestEventArgs> OnProgressChanged = CanceledByUser;
-            OnProgressChanged?.Invoke(null, eventArgs);
+            // CanceledByUser is raised before the pass and OnProgressChanged after it. Handlers set
+            // eventArgs.Cancel to stop the run.
+            EventHandler<RhinoNestEventArgs> canceled = CanceledByUser;
+            canceled?.Invoke(null, eventArgs);
             if (eventArgs.Cancel)
             {
                 return false;

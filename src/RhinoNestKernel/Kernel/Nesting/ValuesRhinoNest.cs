@@ -202,6 +202,7 @@ namespace RhinoNestKernel.Kernel.Nesting
             ScaleFactor = 1.0D;
             Zoom = 1.0D;
             IsFinished = false;
+            Packing.eventArgs.Cancel = false;
         }
         #endregion
         #region Structs internos
