@@ -71,10 +71,9 @@ namespace RhinoNestKernel.Tests
           Assert.NotEqual(Text(plain), Text(results)); // the constructed pair is placed as one
       }
 
-      // MinX is the plain run above; MinPerimeterOfNested is left out: it places nothing (noted on
-      // the issue)
+      // MinX is the plain run above
       foreach (GlobalNestingCriterion global in Enum.GetValues(typeof(GlobalNestingCriterion)))
-        if (global != GlobalNestingCriterion.MinX && global != GlobalNestingCriterion.MinPerimeterOfNested)
+        if (global != GlobalNestingCriterion.MinX)
           NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => p.Criterion = global);
     }
 

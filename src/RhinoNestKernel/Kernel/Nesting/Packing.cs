@@ -200,6 +200,8 @@ namespace RhinoNestKernel.Kernel.Nesting
             MObject BestMaster = new MObject();
             long VFromX = long.MaxValue;
             double Fx = double.MaxValue;
+            // Strategy 1 keeps its column bound in Fx and the height of the tightest strip in Fy.
+            double Fy = double.MaxValue;
 
             // SIB is the spacing given in whole cells, rounded up with extra headroom. For
             // example, with Spacing 3 and CellHeight 2, 1.5 + 1.2 gives 2. It sets the step
@@ -478,11 +480,11 @@ namespace RhinoNestKernel.Kernel.Nesting
                                         }
                                         if (ValuesRhinoNest.SearchDepth == 1)
                                         {
-                                            if (CST.Bounds[1] - CST.Bounds[0] + temp.Priority > Fx)
+                                            if (CST.Bounds[1] - CST.Bounds[0] + temp.Priority > Fy)
                                             {
                                                 continue;
                                             }
-                                            Fx = CST.Bounds[1] - CST.Bounds[0] + temp.Priority;
+                                            Fy = CST.Bounds[1] - CST.Bounds[0] + temp.Priority;
                                         }
                                         // CalculateOverlap works on a copy of the strips from
                                         // column x1 onward. The copy is then written back so that
@@ -737,11 +739,11 @@ namespace RhinoNestKernel.Kernel.Nesting
                                         }
                                         if (ValuesRhinoNest.SearchDepth == 1)
                                         {
-                                            if (CST.Bounds[1] - CST.Bounds[0] + temp.Priority > Fx)
+                                            if (CST.Bounds[1] - CST.Bounds[0] + temp.Priority > Fy)
                                             {
                                                 continue;
                                             }
-                                            Fx = CST.Bounds[1] - CST.Bounds[0] + temp.Priority;
+                                            Fy = CST.Bounds[1] - CST.Bounds[0] + temp.Priority;
                                         }
                                         var NEW = Strips.GetRange(x1, Strips.Count - x1);
                                         Evaluate.CalculateOverlap(NEW, CST.Bounds[0], CST.Bounds[1], temp,
