@@ -1707,20 +1707,22 @@ namespace App.Rendering
 
 			if (Math.Abs(Cross(v0, v1)) >= 0.000000001)
 			{//it is not parallel vectors
-				var ip = Solve2x2(-v0.X, v1.X, -v0.Y, v1.Y, p0.X - p2.X, p0.Y - p2.Y);
+				// The segments are solved, not their unit directions, so the parameters are fractions
+				// of the segments.
+				var ip = Solve2x2(p0.X - p1.X, p3.X - p2.X, p0.Y - p1.Y, p3.Y - p2.Y, p0.X - p2.X, p0.Y - p2.Y);
 				if (limitToSegments)
 				{
 					if (ip[0] > -0.000001 && ip[0] < 1.0000000001 && ip[1] > -0.00001 && ip[1] < 1.0000000001)
 					{
-						intersection.X = p0.X + ip[0] * v0.X;
-						intersection.Y = p0.Y + ip[0] * v0.Y;
+						intersection.X = p0.X + ip[0] * (p1.X - p0.X);
+						intersection.Y = p0.Y + ip[0] * (p1.Y - p0.Y);
 						return 0;
 					}
 				}
 				else
 				{
-					intersection.X = p0.X + ip[0] * v0.X;
-					intersection.Y = p0.Y + ip[0] * v0.Y;
+					intersection.X = p0.X + ip[0] * (p1.X - p0.X);
+					intersection.Y = p0.Y + ip[0] * (p1.Y - p0.Y);
 					return 0;
 				}
 			}
