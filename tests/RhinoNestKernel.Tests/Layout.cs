@@ -39,6 +39,15 @@ namespace RhinoNestKernel.Tests
       return sheets;
     }
 
+    /// <summary>A closed polyline through the x, y pairs.</summary>
+    internal static Curve Outline(params double[] xy)
+    {
+      var points = new List<Point3d>();
+      for (int i = 0; i < xy.Length; i += 2) points.Add(new Point3d(xy[i], xy[i + 1], 0));
+      points.Add(points[0]);
+      return new Polyline(points).ToNurbsCurve();
+    }
+
     internal static RhinoNestNestingParameters Quick()
     {
       var p = RhinoNestNestingParameters.Default;

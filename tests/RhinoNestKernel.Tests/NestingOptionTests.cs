@@ -13,17 +13,9 @@ namespace RhinoNestKernel.Tests
 {
   public class NestingOptionTests
   {
-    static Curve Outline(params double[] xy)
-    {
-      var points = new List<Point3d>();
-      for (int i = 0; i < xy.Length; i += 2) points.Add(new Point3d(xy[i], xy[i + 1], 0));
-      points.Add(points[0]);
-      return new Polyline(points).ToNurbsCurve();
-    }
-
     // small against the sheet, so that the centre criteria, which scan many columns, stay quick
-    static readonly Curve LShape = Outline(0, 0, 30, 0, 30, 9, 9, 9, 9, 24, 0, 24);
-    static readonly Curve Triangle = Outline(0, 0, 15, 0, 0, 9);
+    static readonly Curve LShape = Layout.Outline(0, 0, 30, 0, 30, 9, 9, 9, 9, 24, 0, 24);
+    static readonly Curve Triangle = Layout.Outline(0, 0, 15, 0, 0, 9);
 
     /// <summary>Nests two L's and two triangles on 1000 x 600 sheets; every copy is placed, validly.</summary>
     static List<ResultKernel> NestCompletely(ObjectCriterion criterion, Action<RhinoNestNestingParameters> set)

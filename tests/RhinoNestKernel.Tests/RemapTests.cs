@@ -11,22 +11,14 @@ namespace RhinoNestKernel.Tests
 {
   public class RemapTests
   {
-    static Curve Poly(params double[] xy)
-    {
-      var pts = new List<Point3d>();
-      for (int i = 0; i < xy.Length; i += 2) pts.Add(new Point3d(xy[i], xy[i + 1], 0));
-      pts.Add(pts[0]);
-      return Curve.CreateControlPointCurve(pts, 1);
-    }
+    static Curve Rect(double x, double y, double w, double h) { return Layout.Outline(x, y, x + w, y, x + w, y + h, x, y + h); }
 
-    static Curve Rect(double x, double y, double w, double h) { return Poly(x, y, x + w, y, x + w, y + h, x, y + h); }
-
-    static Curve LShape() { return Poly(0, 0, 30, 0, 30, 10, 10, 10, 10, 25, 0, 25); }
+    static Curve LShape() { return Layout.Outline(0, 0, 30, 0, 30, 10, 10, 10, 10, 25, 0, 25); }
 
     /// <summary>A solid prism 20 deep whose largest face (50 x 60) has the body on one side only.</summary>
     static Brep Prism()
     {
-      return Surface.CreateExtrusion(Poly(0, 0, 30, 0, 40, 20, -10, 20), new Vector3d(0, 0, 60)).ToBrep().CapPlanarHoles(0.001);
+      return Surface.CreateExtrusion(Layout.Outline(0, 0, 30, 0, 40, 20, -10, 20), new Vector3d(0, 0, 60)).ToBrep().CapPlanarHoles(0.001);
     }
 
     static List<Point3d> Samples(Curve c) { return Enumerable.Range(0, 17).Select(k => c.PointAtNormalizedLength(k / 16.0)).ToList(); }
