@@ -142,12 +142,12 @@ namespace Rhino.DocObjects
     readonly Guid m_id;
     readonly RhinoObject m_object;
 
-    public ObjRef(Guid id)
+    internal ObjRef(Guid id)
     {
       m_id = id;
     }
 
-    public ObjRef(RhinoObject rhinoObject)
+    internal ObjRef(RhinoObject rhinoObject)
     {
       m_object = rhinoObject;
       m_id = rhinoObject == null ? Guid.Empty : rhinoObject.Id;

@@ -10,6 +10,7 @@ namespace Rhino.Runtime
 {
   public abstract class CommonObject
   {
+    internal CommonObject() { }
     public virtual bool IsValid { get { return true; } }
   }
 }
@@ -25,6 +26,7 @@ namespace Rhino.Geometry
 
   public abstract class GeometryBase : Rhino.Runtime.CommonObject
   {
+    internal GeometryBase() { }
     public abstract bool Transform(Transform xform);
     public abstract BoundingBox GetBoundingBox(bool accurate);
     public abstract GeometryBase Duplicate();
@@ -474,14 +476,14 @@ namespace Rhino.Geometry
       double run = 0;
       for (int i = 0; i + 1 < p.Count; i++)
       {
-        Point3d p0 = i > 0 ? p[i - 1] : p[i] - (p[i + 1] - p[i]), p1 = p[i], p2 = p[i + 1], p3 = i + 2 < p.Count ? p[i + 2] : p[i + 1] + (p[i + 1] - p[i]);
+        Point3d p0 = i > 0 ? p[i - 1] : Point3d.Subtract(p[i], p[i + 1] - p[i]), p1 = p[i], p2 = p[i + 1], p3 = i + 2 < p.Count ? p[i + 2] : p[i + 1] + (p[i + 1] - p[i]);
         double chord = p1.DistanceTo(p2);
         for (int s = i == 0 ? 0 : 1; s <= 16; s++)
         {
           double u = s / 16.0, u2 = u * u, u3 = u2 * u;
           var v = 0.5 * ((2 * new Vector3d(p1)) + (-new Vector3d(p0) + new Vector3d(p2)) * u
-            + (2 * new Vector3d(p0) - 5 * new Vector3d(p1) + 4 * new Vector3d(p2) - new Vector3d(p3)) * u2
-            + (-new Vector3d(p0) + 3 * new Vector3d(p1) - 3 * new Vector3d(p2) + new Vector3d(p3)) * u3);
+            + Vector3d.Subtract(Vector3d.Subtract(2 * new Vector3d(p0), 5 * new Vector3d(p1)) + 4 * new Vector3d(p2), new Vector3d(p3)) * u2
+            + (Vector3d.Subtract(-new Vector3d(p0) + 3 * new Vector3d(p1), 3 * new Vector3d(p2)) + new Vector3d(p3)) * u3);
           pts.Add(new Point3d(v.X, v.Y, v.Z)); ts.Add(run + u * chord);
         }
         run += chord;

@@ -23,11 +23,11 @@ namespace Rhino.Geometry
     public double DistanceTo(Point3d other) { return (this - other).Length; }
     public void Transform(Transform xform) { this = xform.Apply(this); }
     public static Vector3d operator -(Point3d a, Point3d b) { return new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
-    public static Point3d operator -(Point3d p, Vector3d v) { return new Point3d(p.m_x - v.X, p.m_y - v.Y, p.m_z - v.Z); }
+    internal static Point3d Subtract(Point3d p, Vector3d v) { return new Point3d(p.m_x - v.X, p.m_y - v.Y, p.m_z - v.Z); }
     public static Point3d operator +(Point3d p, Vector3d v) { return new Point3d(p.m_x + v.X, p.m_y + v.Y, p.m_z + v.Z); }
     public static Point3d operator +(Point3d a, Point3d b) { return new Point3d(a.m_x + b.m_x, a.m_y + b.m_y, a.m_z + b.m_z); }
-    public static Point3d operator *(Point3d p, double t) { return new Point3d(p.m_x * t, p.m_y * t, p.m_z * t); }
-    public static Point3d operator *(double t, Point3d p) { return p * t; }
+    internal static Point3d Multiply(Point3d p, double t) { return new Point3d(p.m_x * t, p.m_y * t, p.m_z * t); }
+    internal static Point3d Multiply(double t, Point3d p) { return Multiply(p, t); }
     public static Point3d operator /(Point3d p, double t) { return new Point3d(p.m_x / t, p.m_y / t, p.m_z / t); }
     public static Point3d operator -(Point3d p) { return new Point3d(-p.m_x, -p.m_y, -p.m_z); }
     public static bool operator ==(Point3d a, Point3d b) { return a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z; }
@@ -81,7 +81,7 @@ namespace Rhino.Geometry
     public static Vector3d operator /(Vector3d v, double t) { return new Vector3d(v.m_x / t, v.m_y / t, v.m_z / t); }
     public static double operator *(Vector3d a, Vector3d b) { return a.m_x * b.m_x + a.m_y * b.m_y + a.m_z * b.m_z; }
     public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a.m_x + b.m_x, a.m_y + b.m_y, a.m_z + b.m_z); }
-    public static Vector3d operator -(Vector3d a, Vector3d b) { return new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
+    internal static Vector3d Subtract(Vector3d a, Vector3d b) { return new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
     public static Vector3d operator -(Vector3d v) { return new Vector3d(-v.m_x, -v.m_y, -v.m_z); }
     public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", m_x, m_y, m_z); }
   }
@@ -146,7 +146,7 @@ namespace Rhino.Geometry
     public static BoundingBox Empty { get { return new BoundingBox(new Point3d(1, 1, 1), new Point3d(-1, -1, -1)); } }
     public static BoundingBox Unset { get { return new BoundingBox(Point3d.Unset, Point3d.Unset); } }
     public bool IsValid { get { return m_min.IsValid && m_max.IsValid && m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z; } }
-    public Point3d Center { get { return 0.5 * (m_min + m_max); } }
+    public Point3d Center { get { return Point3d.Multiply(0.5, m_min + m_max); } }
     public Vector3d Diagonal { get { return m_max - m_min; } }
     internal Point3d[] GetCorners()
     {
@@ -177,7 +177,7 @@ namespace Rhino.Geometry
     {
       if (!IsValid) return;
       var d = new Vector3d(amount, amount, amount);
-      m_min = m_min - d; m_max = m_max + d;
+      m_min = Point3d.Subtract(m_min, d); m_max = m_max + d;
     }
   }
 

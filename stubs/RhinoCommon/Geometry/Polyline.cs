@@ -10,8 +10,8 @@ namespace Rhino.Collections
   public class RhinoList<T> : IList<T>
   {
     internal readonly List<T> m_items;
-    public RhinoList() { m_items = new List<T>(); }
-    public RhinoList(IEnumerable<T> collection) { m_items = new List<T>(collection); }
+    internal RhinoList() { m_items = new List<T>(); }
+    internal RhinoList(IEnumerable<T> collection) { m_items = new List<T>(collection); }
     public T this[int index] { get { return m_items[index]; } set { m_items[index] = value; } }
     public int Count { get { return m_items.Count; } }
     public bool IsReadOnly { get { return false; } }
@@ -29,8 +29,8 @@ namespace Rhino.Collections
 
   public class Point3dList : RhinoList<Point3d>
   {
-    public Point3dList() { }
-    public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
+    internal Point3dList() { }
+    internal Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
     public void Transform(Transform xform) { for (int i = 0; i < Count; i++) m_items[i] = xform.Apply(m_items[i]); }
     public BoundingBox BoundingBox { get { return new BoundingBox(m_items); } }
   }
@@ -77,6 +77,7 @@ namespace Rhino.Geometry
 
   public partial class AreaMassProperties
   {
+    internal AreaMassProperties() { }
     public double Area { get; internal set; }
     public Point3d Centroid { get; internal set; }
 

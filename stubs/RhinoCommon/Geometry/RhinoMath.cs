@@ -6,7 +6,7 @@ namespace Rhino
   public static class RhinoMath
   {
     public const double ZeroTolerance = 2.3283064365386963e-10;
-    public const double UnsetValue = -1.23432101234321e+308;
+    internal const double UnsetValue = -1.23432101234321e+308;
     internal static bool IsValidDouble(double x) { return x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x); }
     public static double ToRadians(double degrees) { return degrees * Math.PI / 180.0; }
 
