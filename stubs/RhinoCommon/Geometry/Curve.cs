@@ -330,16 +330,7 @@ namespace Rhino.Geometry
 
     #region planes and regions
     /// <summary>Newell normal of the points (zero for a straight curve).</summary>
-    internal Vector3d NewellNormal()
-    {
-      double x = 0, y = 0, z = 0;
-      for (int i = 0; i < m_points.Count; i++)
-      {
-        Point3d a = m_points[i], b = m_points[(i + 1) % m_points.Count];
-        x += (a.Y - b.Y) * (a.Z + b.Z); y += (a.Z - b.Z) * (a.X + b.X); z += (a.X - b.X) * (a.Y + b.Y);
-      }
-      return new Vector3d(x, y, z);
-    }
+    internal Vector3d NewellNormal() { return Polygons.Newell(m_points); }
 
     public bool TryGetPlane(out Plane plane) { return TryGetPlane(out plane, RhinoMath.ZeroTolerance * 1000); }
     internal bool TryGetPlane(out Plane plane, double tolerance)
@@ -381,14 +372,9 @@ namespace Rhino.Geometry
     }
 
     /// <summary>The points in a plane's 2D coordinates.</summary>
-    internal List<Point3d> Local(Plane plane) { return m_points.Select(p => { var q = plane.ToLocal(p); return new Point3d(q.X, q.Y, 0); }).ToList(); }
+    internal List<Point3d> Local(Plane plane) { return Polygons.ToLocal(m_points, plane); }
 
-    internal static double SignedArea(IList<Point3d> pts)
-    {
-      double a = 0;
-      for (int i = 0; i < pts.Count; i++) { Point3d p = pts[i], q = pts[(i + 1) % pts.Count]; a += p.X * q.Y - q.X * p.Y; }
-      return a / 2;
-    }
+    internal static double SignedArea(IList<Point3d> pts) { double cx, cy; return Polygons.Area(pts, out cx, out cy); }
 
     /// <summary>Winding test of a 2D point against closed 2D points; coincident within tolerance.</summary>
     internal static PointContainment Containment(IList<Point3d> pts, Point3d p, double tolerance)

@@ -86,15 +86,9 @@ namespace Rhino.Geometry
     {
       Plane plane;
       if (closedPlanarCurve == null || !closedPlanarCurve.IsClosed || !closedPlanarCurve.TryGetPlane(out plane)) return null;
-      var pts = closedPlanarCurve.Local(plane);
-      double a = Curve.SignedArea(pts), cx = 0, cy = 0;
+      double cx, cy, a = Polygons.Area(closedPlanarCurve.Local(plane), out cx, out cy);
       if (a == 0) return null;
-      for (int i = 0; i + 1 < pts.Count; i++)
-      {
-        double f = pts[i].X * pts[i + 1].Y - pts[i + 1].X * pts[i].Y;
-        cx += (pts[i].X + pts[i + 1].X) * f; cy += (pts[i].Y + pts[i + 1].Y) * f;
-      }
-      return new AreaMassProperties { Area = Math.Abs(a), Centroid = plane.ToWorld(cx / (6 * a), cy / (6 * a), 0) };
+      return new AreaMassProperties { Area = Math.Abs(a), Centroid = plane.ToWorld(cx, cy, 0) };
     }
   }
 }
