@@ -61,10 +61,15 @@ namespace RhinoNestKernel.Tests
     [Fact]
     public void CurvesOnlyAreSortedIntoParts()
     {
-      var organizer = new OrganizeCurves2(new List<Curve> { Rect(0, 0, 100, 50), Line(30, 30, 60, 30) }, new ObjectManager());
+      // the manager already holds parts: new ids follow its last used id
+      var om = new ObjectManager();
+      for (int i = 0; i < 3; i++) om.Add(Layout.Part(Rect(0, 0, 10, 10), 1));
+      int lastId = om.GetLastUsedId;
+      var organizer = new OrganizeCurves2(new List<Curve> { Rect(0, 0, 100, 50), Line(30, 30, 60, 30) }, om);
 
       Assert.Equal(CheckCurvesResult.OK, organizer.Sort());
       var part = Assert.Single(organizer.Result);
+      Assert.True(part.Id > lastId);
       Assert.Equal(5000, Area(part.ExternalCurve));
       Assert.Equal(30, Assert.Single(part.ContainedCurves).GetLength());
       Assert.Empty(organizer.NonNestedCurvesGuid);

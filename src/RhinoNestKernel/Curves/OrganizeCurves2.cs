@@ -51,6 +51,7 @@ namespace RhinoNestKernel.Curves
 		public OrganizeCurves2( List<Curve> curves, ObjectManager manager )
 		{
 			_manager = manager;
+			_lastId = manager.GetLastUsedId;
 			_indexIdMap = new Dictionary<int, int>( );
 			_inputIds = new Guid[ curves.Count ];
 			_inputCurves = new Curve[ curves.Count ];
