@@ -70,6 +70,26 @@ namespace RhinoNestKernel.Tests
     }
 
     [Fact]
+    public void PartsTurnByTheStepTheirOrientationNames()
+    {
+      var steps = new[] { Tuple.Create(ObjectOrientation.Angle60, 60.0), Tuple.Create(ObjectOrientation.Angle45, 45.0), Tuple.Create(ObjectOrientation.Angle30, 30.0) };
+      foreach (var step in steps)
+      {
+        var om = new ObjectManager();
+        om.Add(Layout.Part(Layout.Outline(0, 0, 20, 0, 5, 15), 12, step.Item1));
+        om.Add(Layout.Part(Layout.Outline(0, 0, 40, 0, 40, 12, 14, 12, 14, 30, 0, 30), 12, step.Item1));
+        om.Add(Layout.Part(Layout.Outline(0, 0, 30, 0, 0, 8), 12, step.Item1));
+        var p = Layout.Quick();
+        p.LimitVariants = 1;
+        var degrees = Layout.Nest(om, () => new RhinoNestSheet(120, 90), p, 1).Single().NestingSheetResult.ObjectsResults
+          .Select(r => r.Angle * 180 / Math.PI).ToList();
+        Func<double, double, double> offMultiple = (a, m) => Math.Abs(a / m - Math.Round(a / m)) * m;
+        Assert.All(degrees, a => Assert.True(offMultiple(a, step.Item2) < 1e-3, step.Item1 + " placed a part at " + a));
+        Assert.Contains(degrees, a => offMultiple(a, 90) > 1);
+      }
+    }
+
+    [Fact]
     public void DistancesKeepPartsApartAndOffTheSheetEdge()
     {
       var om = new ObjectManager();

@@ -873,9 +873,10 @@ namespace RhinoNestKernel.Kernel.Nesting
 
 		/// <summary>
 		/// Fills Breakpoints with the allowed rotations, centred on the angle ProcessNestingObject
-		/// finds. For example, with Orientation 3 and Angle 0.2 around center c, the values are
-		/// c-0.2, c and c+0.2. Orientation 80 instead allows only plus and minus a quarter of pi. A
-		/// negative Orientation adds a half turn, pi.
+		/// finds. Orientation 2 gives c-Angle and c+Angle around center c; a larger Orientation
+		/// gives that many turns in steps of a full turn over Orientation + 1, so Orientation 5
+		/// around c gives c-120, c-60, c, c+60 and c+120 degrees. Orientation 80 instead allows
+		/// only plus and minus a quarter of pi. A negative Orientation adds a half turn, pi.
 		/// </summary>
 		internal static double ComputeRotationAngles(NestingObject obj)
 		{
@@ -900,7 +901,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 			}
 			if (obj.Orientation > 1)
 			{
-				step = (2.0 * obj.Angle) / ((double) (obj.Orientation - 1));
+				step = (obj.Orientation == 2) ? (2.0 * obj.Angle) : ((2.0 * Math.PI) / ((double) (obj.Orientation + 1)));
 			}
 			if (obj.Orientation < 2)
 			{
@@ -910,7 +911,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 			{
 				for (int j = 0; j < obj.Orientation; j++)
 				{
-					obj.Breakpoints[j] = (center - obj.Angle) + (step * j);
+					obj.Breakpoints[j] = (center - ((step * (obj.Orientation - 1)) / 2.0)) + (step * j);
 				}
 			}
 			if (obj.Orientation < 0)
