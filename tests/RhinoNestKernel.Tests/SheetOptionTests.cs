@@ -105,6 +105,34 @@ namespace RhinoNestKernel.Tests
     }
 
     [Fact]
+    public void PartsKeepTheItemDistanceFromAFixedObjectDrawnEitherWay()
+    {
+      // the block reaches the sheet's left side, within the sheet distance
+      foreach (var block in new[] { Layout.Outline(0, 30, 100, 30, 100, 170, 0, 170), Layout.Outline(0, 30, 0, 170, 100, 170, 100, 30) })
+      {
+        var om = new ObjectManager();
+        om.Add(Layout.Part(Rect(0, 0, 50, 50), 3, ObjectOrientation.Fixed));
+        var p = Layout.Quick();
+        p.DistanceItemToItem = 10;
+        p.DistanceItemToSheet = 4;
+        Func<RhinoNestSheet> sheet = () =>
+        {
+          var s = new RhinoNestSheet(400, 200);
+          s.PermanentFixedObj.Add(block.DuplicateCurve());
+          return s;
+        };
+
+        var nesting = Layout.Nest(om, sheet, p).Single();
+
+        var moved = Moved(block, nesting.NestingSheetResult.GetSheetTransform(0));
+        var gaps = Layout.Placed(om, nesting).Select(c => Layout.MinGap(c, moved)).ToList();
+        Assert.Equal(3, gaps.Count);
+        Assert.All(gaps, g => Assert.True(g >= 10 - 0.05, "a part is closer than 10 to the fixed object"));
+        Assert.True(gaps.Min() <= 10 + 0.05, "no part sits against the fixed object");
+      }
+    }
+
+    [Fact]
     public void NothingIsPlacedOutsideANonRectangularSheet()
     {
       foreach (bool clockwise in new[] { false, true })

@@ -982,7 +982,7 @@ namespace App.Rendering
 
 		/// <summary>
 		/// Closes the polyline in place if its ends are more than 1e-12 apart, then reverses it
-		/// when it is clockwise.
+		/// when it is counter-clockwise, so despite the name it leaves the polyline clockwise.
 		/// </summary>
 		internal static void EnsureCounterClockwise(Polyline crv)
 		{
@@ -1154,7 +1154,7 @@ namespace App.Rendering
 		}
 
 		/// <summary>
-		/// Offsets a closed polyline by sep. It first forces counter-clockwise order, so the left
+		/// Offsets a closed polyline by sep. It first forces clockwise order, so the left
 		/// normal (-y, x) of each forward edge points outward. Each new vertex is where the two
 		/// neighbouring shifted edges cross, taken as infinite lines. The input polyline is
 		/// modified in place.

@@ -175,19 +175,13 @@ namespace App.Rendering
             Strip next;
             Strip oldNext;
             Strip stripHead = new Strip();
-            if (rowOffset < 0)
-            {
-                rowOffset = 0;
-            }
-            // temp is a new list holding the same Strip objects, so index Level here means stored
-            // row rowOffset + Level. A row's new first strip is written back to both lists.
-            List<Strip> temp = strips.GetRange(rowOffset, strips.Count - rowOffset);
             for (int i = 0; i < placed.StripCount; i++)
             {
                 pos[0] = placed.Strips[i].Range[0] + columnOffset;
                 pos[1] = placed.Strips[i].Range[1] + columnOffset;
                 // The target row must lie at or past the first real row (index 2) and no further
-                // than stripCount + 2.
+                // than stripCount + 2, so rows of a fixed object reaching left of the grid are left
+                // out rather than shifted onto it.
                 if (placed.Strips[i].Level + rowOffset >= 2)
                 {
                     if ((placed.Strips[i].Level + rowOffset <= stripCount + 2))
@@ -199,7 +193,7 @@ namespace App.Rendering
                             // at the first strip that starts past the span.
                             if (placed.Strips[i].Level > 0)
                             {
-                                previous = temp[placed.Strips[i].Level - 1];
+                                previous = strips[rowOffset + placed.Strips[i].Level - 1];
                                 while (previous != null)
                                 {
                                     if (previous.Range[1] >= pos[0])
@@ -219,7 +213,7 @@ namespace App.Rendering
                         pos2[1] = pos[1] + margin;
                         // A dummy head node lets the first strip of the row be removed or trimmed
                         // through the same previous.Next path as any other strip.
-                        stripHead.Next = temp[placed.Strips[i].Level];
+                        stripHead.Next = strips[rowOffset + placed.Strips[i].Level];
                         previous = stripHead;
                         next = stripHead.Next;
                         // Only strips below levelLimit are processed, and the scan stops at the
@@ -276,7 +270,6 @@ namespace App.Rendering
                             // node after a removed strip.
                             next = previous.Next;
                         }
-                        temp[placed.Strips[i].Level] = stripHead.Next;
                         strips[rowOffset + placed.Strips[i].Level] = stripHead.Next;
                     }
                 }

@@ -25,6 +25,7 @@ namespace Rhino.Collections
     public void Insert(int index, T item) { m_items.Insert(index, item); }
     public bool Remove(T item) { return m_items.Remove(item); }
     public void RemoveAt(int index) { m_items.RemoveAt(index); }
+    public void Reverse() { m_items.Reverse(); }
   }
 
   public class Point3dList : RhinoList<Point3d>
