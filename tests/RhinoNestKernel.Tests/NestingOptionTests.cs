@@ -69,6 +69,23 @@ namespace RhinoNestKernel.Tests
           NestCompletely(ObjectCriterion.GivenOrientationAsBasicOne, p => p.Criterion = global);
     }
 
+    [Fact]
+    public void AutomaticModePlacesTheOddCopyOfAPartNestedInPairs()
+    {
+      var om = new ObjectManager();
+      om.Add(Layout.Part(ObjectManagerTests.Rectangle(0, 0, 30, 20), 4));
+      om.Add(Layout.Part(Layout.Outline(0, 0, 20, 0, 5, 15), 3)); // nested in pairs
+      var p = Layout.Quick();
+      p.LimitVariants = 1;
+      p.AutomaticNesting = true;
+      var sheets = Layout.Nest(om, () => new RhinoNestSheet(400, 250), p);
+
+      Assert.Equal(0, om.TotalRemainingCopies());
+      Assert.Equal(om.TotalCopies(), sheets.Sum(s => s.NestingSheetResult.ObjectsResults.Length));
+      foreach (var nesting in sheets)
+        Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
+    }
+
     class Reports : List<double>, IProgress<double>
     {
       public void Report(double value) { Add(value); }

@@ -854,6 +854,17 @@ namespace RhinoNestKernel.Kernel.Items
         current = nestingObject.Next;
 
         NestingObject.OptimizeLayout(current);
+
+        // A part nested in pairs (criterion 12 or 14) gets a single copy with a negated Id after
+        // it, as CreateNestingObject adds, so that an odd copy left over is still placed.
+        if (current.Criterion > 10)
+        {
+          current.Next = NestingObject.Rotate(current, 0);
+          current = current.Next;
+          current.Id = -current.Id;
+          current.Criterion -= 6;
+          ValuesRhinoNest.Values.CellX++;
+        }
       }
 
       var resultPointsList = new List<MObject>();
