@@ -72,20 +72,18 @@ namespace RhinoNestKernel.Tests
     [Fact]
     public void PartsTurnByTheStepTheirOrientationNames()
     {
+      // a 120 x 4 bar fits a 110 x 110 sheet only turned, by 30 to 60 degrees
       var steps = new[] { Tuple.Create(ObjectOrientation.Angle60, 60.0), Tuple.Create(ObjectOrientation.Angle45, 45.0), Tuple.Create(ObjectOrientation.Angle30, 30.0) };
       foreach (var step in steps)
       {
         var om = new ObjectManager();
-        om.Add(Layout.Part(Layout.Outline(0, 0, 20, 0, 5, 15), 12, step.Item1));
-        om.Add(Layout.Part(Layout.Outline(0, 0, 40, 0, 40, 12, 14, 12, 14, 30, 0, 30), 12, step.Item1));
-        om.Add(Layout.Part(Layout.Outline(0, 0, 30, 0, 0, 8), 12, step.Item1));
+        om.Add(Layout.Part(Rect(120, 4), 1, step.Item1));
         var p = Layout.Quick();
         p.LimitVariants = 1;
-        var degrees = Layout.Nest(om, () => new RhinoNestSheet(120, 90), p, 1).Single().NestingSheetResult.ObjectsResults
-          .Select(r => r.Angle * 180 / Math.PI).ToList();
-        Func<double, double, double> offMultiple = (a, m) => Math.Abs(a / m - Math.Round(a / m)) * m;
-        Assert.All(degrees, a => Assert.True(offMultiple(a, step.Item2) < 1e-3, step.Item1 + " placed a part at " + a));
-        Assert.Contains(degrees, a => offMultiple(a, 90) > 1);
+        var r = Layout.Nest(om, () => new RhinoNestSheet(110, 110), p, 1).Single().NestingSheetResult.ObjectsResults.Single();
+        double turns = r.Angle * 180 / Math.PI / step.Item2;
+        Assert.True(Math.Abs(turns - Math.Round(turns)) < 1e-4, step.Item1 + " placed the bar at " + r.Angle * 180 / Math.PI);
+        Assert.NotEqual(0, Math.Round(r.Angle * 2 / Math.PI, 3) % 1);
       }
     }
 
