@@ -21,7 +21,7 @@ namespace App.Rendering
 	{
 	    public static SizeF BitmapSizeInModelUnits(Bitmap value)
 	    {
-            var size = new Point2d((value.Width * 2.54) / value.HorizontalResolution, (value.Height * 2.54) / value.VerticalResolution);
+            var size = new Point2d((value.Width * 25.4) / value.HorizontalResolution, (value.Height * 25.4) / value.VerticalResolution);
 	        switch (RhinoDoc.ActiveDoc.ModelUnitSystem)
 	        {
 	            case UnitSystem.None:
@@ -82,8 +82,8 @@ namespace App.Rendering
 	        var a = x / 2.54;
 	        var b = y / 2.54;
 
-	        nx = ((int)a)*xMul;
-	        ny = ((int)b)*yMul;
+	        nx = (int)(a*xMul);
+	        ny = (int)(b*yMul);
 	    }
 
 	    public static Bitmap TintBitmap(this Bitmap img, Color color)
@@ -201,7 +201,11 @@ namespace App.Rendering
 	            var nBitmapy = Convert.ToInt32((nWidth / dar)) * 10;
 
 	            var bZoom = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ZoomBoundingBox(boxx);
-	            pImage = new Bitmap((Image) RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap(new Size(nBitmapx, nBitmapy), false, false, false), nWidth, nHeight);
+	            pImage.Dispose();
+	            using (var captured = RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap(new Size(nBitmapx, nBitmapy), false, false, false))
+	            {
+	                pImage = new Bitmap((Image) captured, nWidth, nHeight);
+	            }
 	        }
 	        finally
 	        {
