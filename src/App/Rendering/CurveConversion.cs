@@ -1172,7 +1172,7 @@ namespace App.Rendering
                                 }
                                 else
                                 {
-                                    if (lowerBound > copy.Domain.Max)
+                                    if (splitParameter + halfGap / 2.0 > copy.Domain.Max)
                                     {
                                         if (splitParameter == copy.Domain.Max)
                                         {
