@@ -121,6 +121,18 @@ namespace RhinoNestKernel.Tests
     }
 
     [Fact]
+    public void CrossingSectionsThatCannotBeUnitedOrUniteWithAHoleAreAllKept()
+    {
+      // open walls crossing twice give no union; four overlapping bars unite into a frame and its hole
+      Func<Point3d[], Brep> wall = pts => Surface.CreateExtrusion(new Polyline(pts).ToNurbsCurve(), new Vector3d(0, 0, 5)).ToBrep();
+      var walls = ToMesh(wall(new[] { P(0, 0), P(10, 0), P(10, 10), P(0, 10) }), wall(new[] { P(5, -5), P(5, 15) }));
+      var frame = ToMesh(Box(0, 0, 10, 2, 0, 5), Box(0, 0, 2, 10, 0, 5), Box(0, 8, 10, 10, 0, 5), Box(8, 0, 10, 10, 0, 5));
+      var slice = Slice(new Slice3DParameters { Distance = 3 }, new Brep[0], new[] { walls, frame });
+      Assert.Equal(new[] { 20.0, 30.0 }, Assert.Single(slice.OutputGeometry[0]).Select(c => ((Curve)c).GetLength()).OrderBy(l => l));
+      Assert.Equal(new[] { 36.0, 100.0 }, Assert.Single(slice.OutputGeometry[1]).Select(c => Math.Round(Area(c), 6)).OrderBy(a => a));
+    }
+
+    [Fact]
     public void EmptyLayersAreSkippedAndCancelOrBadInputStopsCompute()
     {
       // a gap between z 3 and 7: the layers at 4 and 6 give no section and are told on the console

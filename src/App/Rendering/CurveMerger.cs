@@ -61,8 +61,16 @@ namespace App.Rendering
 						{
 							/* May be multiple results */
 							current = union[0];
+							for( int i = 1; i < union.Length; i++ )
+							{
+								remaining.Push( union[i] );
+							}
+							merged = true;
 						}
-						merged = true;
+						else
+						{
+							remaining.Push( other );
+						}
 					}
 					else
 					{
@@ -124,8 +132,8 @@ namespace App.Rendering
 				}
 				cleaned.Add( curve );
 			}
-			// Returns the input list, so the closing and polyline trimming above never reach the
-			// result.
+			// Returns the input list: MakeClosed closes a curve in place, so the closing reaches the
+			// result, while the trimmed polylines in cleaned do not.
 			return curves;
 		}
 		
