@@ -79,14 +79,16 @@ static class HpglExporter
       if (polyline == null) { return false; }
 
       //=============================================================================
-      // write pen down command
+      // write pen up command
       //=============================================================================
-      output.Add("PD;");
       // The pen is lifted before the first PA, so the move to the start point does not draw.
       output.Add("PU;");
 
       // write first point
       output.Add(String.Format("PA{0},{1};", Convert.ToInt32(polyline[0].X / StepSize), Convert.ToInt32(polyline[0].Y / StepSize)));
+
+      // write pen down command, so the moves to all other points draw
+      output.Add("PD;");
 
       // write all other points
       for (var i = 1; i < polyline.Count; i++)
