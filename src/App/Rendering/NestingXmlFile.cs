@@ -32,7 +32,7 @@ namespace App.Rendering
         private const string DistanceItemToSheetKey = "DistanceItemToSheet";
         private const string DistanceItemToItemKey = "KeyDistanceItemToItem";
         private const string DistanceSheetToSheetXKey = "KeyDistanceSheetToSheetX";
-        private const string DistanceSheetToSheetYKey = "KeyDistanceSheetToSheetX";
+        private const string DistanceSheetToSheetYKey = "KeyDistanceSheetToSheetY";
         private const string SheetPerRowKey = "KeySheetPerRow";
         private const string TimeOutKey = "TimeOut";
         private const string LimitVariantsKey = "LimitVariants";
@@ -78,7 +78,7 @@ namespace App.Rendering
                     writer.WriteElementString(StringTable.ReadString(2964), parameters.DistanceItemToItem.ToString(CultureInfo.InvariantCulture)); // KeyDistanceItemToItem
                     writer.WriteElementString(StringTable.ReadString(3007), parameters.DistanceItemToSheet.ToString(CultureInfo.InvariantCulture)); // DistanceItemToSheet
                     writer.WriteElementString(StringTable.ReadString(3046), parameters.DistanceSheetToSheetX.ToString(CultureInfo.InvariantCulture)); // KeyDistanceSheetToSheetX
-                    writer.WriteElementString(StringTable.ReadString(3046), parameters.DistanceSheetToSheetY.ToString(CultureInfo.InvariantCulture)); // KeyDistanceSheetToSheetX
+                    writer.WriteElementString(DistanceSheetToSheetYKey, parameters.DistanceSheetToSheetY.ToString(CultureInfo.InvariantCulture)); // KeyDistanceSheetToSheetY
                     writer.WriteElementString(StringTable.ReadString(3095), parameters.SheetPerRow.ToString(CultureInfo.InvariantCulture)); // KeySheetPerRow
                     writer.WriteElementString(StringTable.ReadString(3124), parameters.TimeOut.ToString(CultureInfo.InvariantCulture)); // TimeOut
                     writer.WriteElementString(StringTable.ReadString(3139), parameters.LimitVariants.ToString(CultureInfo.InvariantCulture)); // LimitVariants
@@ -240,7 +240,7 @@ namespace App.Rendering
                 }
                 bool success = true;
                 string ckey = string.Empty;
-                double cSheetX = 0, cSheetY = 0, cSheetZ = 0;
+                double cSheetX = 0, cSheetY = 0, cSheetZ = 0, cThickness = 0;
                 var csheetPoints = new List<Point3d>();
                 bool cKeyA = false;
                 var cFixObjs = new List<Curve>();
@@ -268,10 +268,8 @@ namespace App.Rendering
                             {
                                 // A pending outline point is flushed when the element is a new
                                 // SheetX, or anything other than SheetX, SheetY or PanelThickness.
-                                // PanelThickness does not flush, so it lands in cSheetZ and
-                                // becomes the Z of the last outline point only. For example, 0,0 /
-                                // 10,0 / 10,5 then thickness 18 gives (0,0,0), (10,0,0),
-                                // (10,5,18).
+                                // PanelThickness does not flush; it is kept apart in cThickness,
+                                // so every outline point keeps Z = 0.
                                 if (xmlElement.Name != StringTable.ReadString(3425) && xmlElement.Name != StringTable.ReadString(3438) && xmlElement.Name != StringTable.ReadString(3451) || xmlElement.Name == StringTable.ReadString(3425))
                                 {
                                     cKeyA = false;
@@ -330,7 +328,7 @@ namespace App.Rendering
                             }
                             else if (xmlElement.Name == StringTable.ReadString(3451)) // PanelThickness
                             {
-                                if (!double.TryParse(xmlElement.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out cSheetZ))
+                                if (!double.TryParse(xmlElement.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out cThickness))
                                 {
                                     success = false;
                                 }
@@ -418,6 +416,7 @@ namespace App.Rendering
                         var csheet = new RhinoNestSheet(csheetnit)
                         {
                             Comments = ckey,
+                            PanelThickness = cThickness,
                             Color = Color.FromArgb(colorA, colorR, colorG, colorB),
 
                         };
@@ -491,11 +490,20 @@ namespace App.Rendering
                 }
                 else if (xmlElement.Name == StringTable.ReadString(3046)) // KeyDistanceSheetToSheet_X
                 {
-                    // Both spacing values are written under this same name, so both land here and
-                    // the later one, the Y value, ends up in DistanceSheetToSheetX.
                     if (double.TryParse(xmlElement.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
                     {
                         parameters.DistanceSheetToSheetX = value;
+                    }
+                    else
+                    {
+                        success = false;
+                    }
+                }
+                else if (xmlElement.Name == DistanceSheetToSheetYKey) // KeyDistanceSheetToSheetY
+                {
+                    if (double.TryParse(xmlElement.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+                    {
+                        parameters.DistanceSheetToSheetY = value;
                     }
                     else
                     {
