@@ -21,6 +21,7 @@ namespace App.Rendering
 			
 			var duplicatedCurve = crv.DuplicateCurve();
 			var count = pl.Count;
+			var isClosed = pl.IsClosed;
 			// The closing duplicate point is dropped so that the modulo indexing wraps over
 			// distinct vertices. This changes the caller's polyline.
 			if (pl.IsClosed) { pl.RemoveAt(count - 1);  count--; }
@@ -29,9 +30,10 @@ namespace App.Rendering
 			{
 				var p0 = new Point2d(pl[i].X, pl[i].Y);
 				var p1 = new Point2d(pl[i + 1].X, pl[i + 1].Y);
-				// j stops before count-1, so the edge that closes the loop back to vertex 0 is
-				// never paired with edge 0, which is its neighbour.
-				for (int j = i + 2; j < count-1; j++)
+				// The edge that closes the loop back to vertex 0 is paired with every edge but edge
+				// 0, its neighbour. An open polyline (a piece of a split) closes with the chord of
+				// its blend, which is left out.
+				for (int j = i + 2; j < (i == 0 || !isClosed ? count - 1 : count); j++)
 				{
 					var p2 = new Point2d(pl[j].X, pl[j].Y);
 					var p3 = new Point2d(pl[(j+1)%count].X, pl[(j + 1) % count].Y);
@@ -59,7 +61,7 @@ namespace App.Rendering
 							{
 								before.Add(pl[down]);
 							}
-							for (int down = 0; down < i + 1; down++)
+							for (int down = Math.Max(0, j + 3 - count); down < i + 1; down++)
 							{
 								before.Add(pl[down]);
 							}
@@ -72,15 +74,15 @@ namespace App.Rendering
 							edge1 = (new Point3d(ip01.X, ip01.Y, 0) - pl[(j + 1) % count]); edge1.Unitize();
 							thrdpts = DrivingCrvPoints(new Point3d(ip00.X, ip00.Y, 0), pl[i], new Point3d(ip01.X, ip01.Y, 0), pl[(j + 1) % count], sep, edgeDist);
 							before.Add(thrdpts[1]);
-							if (thrdpts[1] != pl[j + 1])
+							if (thrdpts[1] != pl[(j + 1) % count])
 							{
-								before.Add(pl[j + 1]);
+								before.Add(pl[(j + 1) % count]);
 							}
 							for (int down = j + 2; down < count; down++)
 							{
 								before.Add(pl[down]);
 							}
-							for (int down = 0; down < i + 1; down++)
+							for (int down = Math.Max(0, j + 2 - count); down < i + 1; down++)
 							{
 								before.Add(pl[down]);
 							}
@@ -160,6 +162,7 @@ namespace App.Rendering
 		{
 			var duplicatedCurve = crv.DuplicateCurve();
 			var count = pl.Count;
+			var isClosed = pl.IsClosed;
 			if (pl.IsClosed) { pl.RemoveAt(count - 1);  count--; }
 			for (int i = 0; i < count; i++)
 			{
@@ -175,7 +178,7 @@ namespace App.Rendering
 			{
 				var p0 = new Point2d(pl[i].X, pl[i].Y);
 				var p1 = new Point2d(pl[i + 1].X, pl[i + 1].Y);
-				for (int j = i + 2; j < count-1; j++)
+				for (int j = i + 2; j < (i == 0 || !isClosed ? count - 1 : count); j++)
 				{
 					var p2 = new Point2d(pl[j].X, pl[j].Y);
 					var p3 = new Point2d(pl[(j+1)%count].X, pl[(j + 1) % count].Y);
@@ -200,7 +203,7 @@ namespace App.Rendering
 							{
 								before.Add(pl[down]);
 							}
-							for (int down = 0; down < i + 1; down++)
+							for (int down = Math.Max(0, j + 3 - count); down < i + 1; down++)
 							{
 								before.Add(pl[down]);
 							}
@@ -213,15 +216,15 @@ namespace App.Rendering
 							edge1 = (new Point3d(ip01.X, ip01.Y, 0) - pl[(j + 1) % count]); edge1.Unitize();
 							thrdpts = DrivingCrvPoints(new Point3d(ip00.X, ip00.Y, 0), pl[i], new Point3d(ip01.X, ip01.Y, 0), pl[(j + 1) % count], sep, edgeDist);
 							before.Add(thrdpts[1]);
-							if (thrdpts[1] != pl[j + 1])
+							if (thrdpts[1] != pl[(j + 1) % count])
 							{
-								before.Add(pl[j + 1]);
+								before.Add(pl[(j + 1) % count]);
 							}
 							for (int down = j + 2; down < count; down++)
 							{
 								before.Add(pl[down]);
 							}
-							for (int down = 0; down < i + 1; down++)
+							for (int down = Math.Max(0, j + 2 - count); down < i + 1; down++)
 							{
 								before.Add(pl[down]);
 							}
@@ -399,7 +402,7 @@ namespace App.Rendering
 								}
 								else if (i == count - 1)
 								{
-									for (int k = 1; k < i - 1; k++)
+									for (int k = 0; k < i - 1; k++)
 									{ newpls.Add(pls[k]); }
 									newpls.Add(c0);
 									newpls.Add(c1);
@@ -428,7 +431,7 @@ namespace App.Rendering
 					}
 					else
 					{
-						driveVector0 = new Vector3d(-v0.X, -v0.Y, 0);
+						driveVector0 = new Vector3d(v0.X, v0.Y, 0);
 						if (dv > d1)
 						{
 							driveVector1 = pls[(i + 2) % pls.Count] - pls[(i + 1) % pls.Count];
@@ -437,7 +440,7 @@ namespace App.Rendering
 							if (OneWayIntersection(new Point2d(pls[WrapIndex(i - 1, pls.Count)]), new Vector2d(driveVector0.X, driveVector0.Y), new Point2d(pls[(i + 1) % pls.Count]), new Vector2d(driveVector1.X, driveVector1.Y), ref cen))
 							{
 								driveVector1.Unitize(); driveVector0.Unitize();
-								c0 = new Point3d(cen.X, cen.Y, 0) + sep * -driveVector0;
+								c0 = new Point3d(cen.X, cen.Y, 0) + sep * driveVector0;
 								c1 = new Point3d(cen.X, cen.Y, 0) + sep * driveVector1;
 								//put points into polyline
 								var newpls = new Polyline();
@@ -634,7 +637,7 @@ namespace App.Rendering
 						}
 						else if (i == count - 1)
 						{
-							for (int k = 1; k < i-1; k++)
+							for (int k = 0; k < i-1; k++)
 							{ newpls.Add(newPoints[k]); }
 							newpls.Add(c0);
 							newpls.Add(c1);
@@ -668,7 +671,7 @@ namespace App.Rendering
 					if (OneWayIntersection(new Point2d(newPoints[WrapIndex(i - 1, newPoints.Count)]), new Vector2d(driveVector0.X, driveVector0.Y), new Point2d(newPoints[(i + 1) % newPoints.Count]), new Vector2d(driveVector1.X, driveVector1.Y), ref cen))
 					{
 						driveVector1.Unitize(); driveVector0.Unitize();
-						c0 = new Point3d(cen.X, cen.Y, 0) + sep * -driveVector0;
+						c0 = new Point3d(cen.X, cen.Y, 0) + sep * driveVector0;
 						c1 = new Point3d(cen.X, cen.Y, 0) + sep * driveVector1;
 						//put points into polyline
 						var newpls = new Polyline();
@@ -820,8 +823,10 @@ namespace App.Rendering
 				}
 				else
 				{
-					firstBeforeCrv = crvSplits[0];
-					firstAfterCrv = crvSplits[1];
+					// Two pieces: pt0 lies on the seam, which Split keeps as an end, so the first
+					// piece runs from pt0 to pt2.
+					firstAfterCrv = crvSplits[0];
+					firstBeforeCrv = crvSplits[1];
 				}
 
 			}
@@ -839,8 +844,9 @@ namespace App.Rendering
 				}
 				else
 				{
-					firstAfterCrv = crvSplits[0];
-					firstBeforeCrv = crvSplits[1];
+					// Two pieces: pt2 lies on the seam, so the first piece runs from pt2 to pt0.
+					firstBeforeCrv = crvSplits[0];
+					firstAfterCrv = crvSplits[1];
 				}
 
 			}
@@ -1019,7 +1025,8 @@ namespace App.Rendering
 		/// Offsets by sep on the side given by the polyline's orientation. apf is +1 for clockwise
 		/// and -1 for counter-clockwise. When two shifted edges miss each other, the following
 		/// edges are tried in turn until one meets, which skips short edges that the offset
-		/// swallows. The loops have no upper bound, so they depend on a meeting edge existing.
+		/// swallows. A search ends at the last edge: a corner whose shifted edge meets no later
+		/// one adds no point, and when no corner gives a point the result is null.
 		/// </summary>
 		internal static Curve OffsetPolylineWithLoopTrim(Polyline pl, double sep)
 		{
@@ -1061,7 +1068,7 @@ namespace App.Rendering
 			else
             {
 
-                while (true)
+                while (id < count - 2)
                 {
 					id++;
 					//get local coordinates
@@ -1116,7 +1123,7 @@ namespace App.Rendering
 				 else
 				 {
 					 id = i;
-					 while (true)
+					 while (id < pl.Count - 2)
 					 {
 						 id++;
 						 //get local coordinates
@@ -1148,7 +1155,7 @@ namespace App.Rendering
 				
 				
 			}
-			newPoints.Add(newPoints[0]);
+			if (newPoints.Count > 0) { newPoints.Add(newPoints[0]); }
 			var pllin = new Polyline(newPoints);
 			return newPoints.Count > 0 ? RemoveSelfIntersections(pllin) : pllin.ToNurbsCurve();
 		}
@@ -1362,8 +1369,8 @@ namespace App.Rendering
 			var v0 = p1 - p0;
 			var v1 = p3 - p2;
 
-			var v0len = v0.Unitize();
-			var v1len = v1.Unitize();
+			var v0len = v0.Length; v0.Unitize();
+			var v1len = v1.Length; v1.Unitize();
 
 			double A;
 			double B;
@@ -1380,10 +1387,10 @@ namespace App.Rendering
 				//For now, we're just going to examine distances between the start and end points
 				var distS = Solve2x2(-v0.Y, -v1.X, v0.X, -v1.Y, p2.X - p0.X, p2.Y - p0.Y);
 				var distE = Solve2x2(-v0.Y, -v1.X, v0.X, -v1.Y, p2.X - p1.X, p2.Y - p1.Y);
-				if ((0 < distS[1] && distS[1] < 1) ||
-					(0 < distE[1] && distE[1] < 1) ||
-					(distS[1] < 0 && distE[1] > 1) ||
-					(distS[1] > 1 && distE[1] < 0))
+				if ((0 < distS[1] && distS[1] < v1len) ||
+					(0 < distE[1] && distE[1] < v1len) ||
+					(distS[1] < 0 && distE[1] > v1len) ||
+					(distS[1] > v1len && distE[1] < 0))
 				{
 					//the segments are parallel and overlap.  So we'll go with the start of the first segment
 					ip0 = p0;
@@ -1432,7 +1439,7 @@ namespace App.Rendering
 			Xs = Solve2x2(F, -W, -W, E, C, D);
 
 			if (Xs[0] < 0) { ip0 = p0; }
-			else if (Xs[0] > 1) { ip0 = p1; }
+			else if (Xs[0] > v0len) { ip0 = p1; }
 			else
 			{
 				ip0 = new Point2d()
@@ -1443,7 +1450,7 @@ namespace App.Rendering
 			}
 
 			if (Xs[1] < 0) { ip1 = p2; }
-			else if (Xs[1] > 1) { ip1 = p3; }
+			else if (Xs[1] > v1len) { ip1 = p3; }
 			else
 			{
 				ip1 = new Point2d()
@@ -1506,8 +1513,8 @@ namespace App.Rendering
 		/// <summary>
 		/// Splits a closed curve along a line into pieces. The curve is first made
 		/// counter-clockwise. Intersections are sorted along the line and paired as 0-1, 2-3 and so
-		/// on. It needs an even number of at least two crossings. results receives the inner pieces
-		/// followed by the joined chords.
+		/// on. It needs an even number of at least two crossings, else it returns false. results
+		/// receives the inner pieces followed by the joined chords.
 		/// </summary>
 		public static bool SplitCurveByLine(Curve curve, LineCurve line, ref List<Curve> results)
 		{
@@ -1518,7 +1525,7 @@ namespace App.Rendering
 			var ci = Rhino.Geometry.Intersect.Intersection.CurveCurve(crv, line, 0.0000001, 0.0000001);
 
 			var csortedLst = new SortedList<double, int>();
-			if (ci.Count > 1) 
+			if (ci.Count > 1 && ci.Count % 2 == 0) 
 			{
 				for (var i0 = 0; i0 < ci.Count; i0++)
 				{
@@ -1530,8 +1537,6 @@ namespace App.Rendering
 				{
 					
 					var firstI = csortedLst.Values[i0];
-					// With an odd intersection count, the last pairing reads past the list and
-					// throws.
 					var secndI = csortedLst.Values[i0+1];
 					var pt0 = ci[firstI].PointA;
 					var pt1 = ci[secndI].PointA;
