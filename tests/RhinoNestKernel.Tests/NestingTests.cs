@@ -145,6 +145,8 @@ namespace RhinoNestKernel.Tests
       Assert.Equal(400, sheet.LenX(), 9);
       Assert.Equal(50, sheet.LenY(), 9);
       Assert.Equal(20000 - 600, sheet.AreaFromCurve(), 6);
+      sheet.PermanentFixedObj.Add(ObjectManagerTests.Rectangle(100, 10, 10, 10));
+      Assert.Equal(20000 - 700, sheet.AreaFromCurve(), 6);
 
       // the edited outline is what nesting then uses: a 350 long part now fits
       var plain = new RhinoNestSheet(100, 50);

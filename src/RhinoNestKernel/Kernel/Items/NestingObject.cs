@@ -555,8 +555,9 @@ namespace RhinoNestKernel.Kernel.Items
 			x = m1.Slot + 2;
 			y = m1.Priority;
 			StripBox.PlaceObjectInStrips(x, y, m1, int.MaxValue, 0, ValuesRhinoNest.LastState);
-			// Tries every column offset of the mirrored copy across twice the slot width. If both
-			// scans find flips at the same offset, this selects Criterion 10 rather than 12.
+			// Tries every column offset of an unturned second copy across twice the slot width, as
+			// criteria 10 and 12 build their lattice or pair from an unturned copy. If both scans
+			// find flips at the same offset, this selects Criterion 10 rather than 12.
 			for (i = 2; i < 2 * m1.Slot + 3; i++)
 			{
 				FeasibleStrip strip2 = FeasibleStrip.CreateFeasibleStrips(m1, i, int.MaxValue);

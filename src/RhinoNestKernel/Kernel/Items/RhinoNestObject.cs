@@ -89,6 +89,7 @@ namespace RhinoNestKernel.Kernel.Items
     internal RhinoNestObject(int id, Curve extCrv, RhinoNestObjectParameters valeurs)
       : this(id, extCrv)
     {
+      Parameters = valeurs;
     }
 
     public static bool RhinoNestObjectFromSurface(
@@ -870,8 +871,9 @@ namespace RhinoNestKernel.Kernel.Items
       var resultPointsList = new List<MObject>();
 
       // A result's Side is the part's id; its absolute value finds the part in items. Side 0 is
-      // skipped.
-      if (Optimization.TryNestBatchCompact(ValuesRhinoNest.Values.Nesting, ref resultPointsList))
+      // skipped. A batch that fails (cancelled by the user) is reported as false.
+      var nested = Optimization.TryNestBatchCompact(ValuesRhinoNest.Values.Nesting, ref resultPointsList);
+      if (nested)
       {
         foreach (var result in resultPointsList)
         {
@@ -896,7 +898,7 @@ namespace RhinoNestKernel.Kernel.Items
         }
       }
 
-      return true;
+      return nested;
     }
 
     /// <summary>

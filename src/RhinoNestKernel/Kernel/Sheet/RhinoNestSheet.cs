@@ -260,10 +260,12 @@ namespace RhinoNestKernel.Kernel.Sheet
             set
             {
                 // The allocated list is replaced right away, so null can still be stored here. The
-                // getter then hands out a fresh empty list.
+                // getter then hands out a fresh empty list. The polylines are rebuilt from the new
+                // list on their next read.
                 if (_permanentFixedObj == null)
                     _permanentFixedObj = new List<Curve>();
                 _permanentFixedObj = value;
+                _permanentFixedObjPolyLine = null;
             }
         }
 
@@ -275,9 +277,11 @@ namespace RhinoNestKernel.Kernel.Sheet
         {
             get
             {
-                // An empty cache is rebuilt on every read. Entries keep the index order of
-                // PermanentFixedObj, and a failed conversion adds a null entry.
-                if (_permanentFixedObjPolyLine == null || _permanentFixedObjPolyLine.Count == 0)
+                // An empty cache is rebuilt on every read, and so is one whose count no longer
+                // matches PermanentFixedObj after curves were added or removed. Entries keep the
+                // index order of PermanentFixedObj, and a failed conversion adds a null entry.
+                if (_permanentFixedObjPolyLine == null || _permanentFixedObjPolyLine.Count == 0
+                    || (_permanentFixedObj != null && _permanentFixedObjPolyLine.Count != _permanentFixedObj.Count))
                 {
                     _permanentFixedObjPolyLine = new List<Polyline>();
                     if (_permanentFixedObj != null)
@@ -371,8 +375,8 @@ namespace RhinoNestKernel.Kernel.Sheet
             var rhinoNestObject = new RhinoNestObject(sheet.OriginalCurve);
             ValuesRhinoNest.ElapsedTime = minLength + distanceToSheet + distanceItemToItem;
             // A positive SkipCount forces criterion 12 and nests all objects in one call.
-            // Otherwise each object must compute its nesting, and one failure ends the run with
-            // false.
+            // Otherwise each object must compute its nesting. Either way a failure ends the run
+            // with false.
             if (ValuesRhinoNest.SkipCount > 0)
                 Allocate.SetCriterion(12, 1);
             else
@@ -384,7 +388,8 @@ namespace RhinoNestKernel.Kernel.Sheet
             ValuesRhinoNest.Values.CellX = 0;
             if (ValuesRhinoNest.SkipCount > 0)
             {
-                _ = RhinoNestObject.NestObjects(objects);
+                if (!RhinoNestObject.NestObjects(objects))
+                    return false;
             }
             else
             {
@@ -431,26 +436,23 @@ namespace RhinoNestKernel.Kernel.Sheet
         /// <returns> Sheet area diminished by <see cref="PermanentFixedObjPolyLine"/>.</returns>
         public double AreaFromCurve()
         {
-            // The result is cached only while it is positive, so a zero or negative area is
-            // recomputed on each call. Hole areas are subtracted without checking that they lie
-            // inside the sheet.
-            if (_areaFromCurve <= 0)
+            // The area is computed on each call from the current outline and fixed objects, as
+            // the caller may add or remove fixed objects at any time. Hole areas are subtracted
+            // without checking that they lie inside the sheet.
+            var areaSheet = AreaMassProperties.Compute(OriginalCurve).Area;
+            if (PermanentFixedObjPolyLine != null)
             {
-                var areaSheet = AreaMassProperties.Compute(OriginalCurve).Area;
-                if (PermanentFixedObjPolyLine != null)
+                if (PermanentFixedObjPolyLine.Count > 0)
                 {
-                    if (PermanentFixedObjPolyLine.Count > 0)
+                    foreach (var item in PermanentFixedObjPolyLine)
                     {
-                        foreach (var item in PermanentFixedObjPolyLine)
-                        {
-                            var area = AreaMassProperties.Compute(item.ToNurbsCurve()).Area;
-                            areaSheet -= area;
-                        }
+                        var area = AreaMassProperties.Compute(item.ToNurbsCurve()).Area;
+                        areaSheet -= area;
                     }
                 }
-
-                _areaFromCurve = areaSheet;
             }
+
+            _areaFromCurve = areaSheet;
 
             return _areaFromCurve;
         }
@@ -588,10 +590,13 @@ namespace RhinoNestKernel.Kernel.Sheet
             if (Math.Abs(scale - 1) <= 1e-12)
                 return sheet;
 
-            // The input sheet's outline is scaled in place before the copy is made. The holes are
-            // copied first and then scaled.
-            _ = sheet.OriginalCurve.Scale(scale);
-            var sh = new RhinoNestSheet(sheet.OriginalCurve, RhinoDoc.ActiveDoc.ModelUnitSystem)
+            // A copy of the outline is scaled, so the input sheet is left as it is. The new sheet
+            // moves the outline's box minimum to the origin, and the holes, copied and scaled,
+            // are moved with it.
+            var outline = sheet.OriginalCurve.DuplicateCurve();
+            _ = outline.Scale(scale);
+            var move = Transform.Translation(-new Vector3d(outline.GetBoundingBox(true).Min));
+            var sh = new RhinoNestSheet(outline, RhinoDoc.ActiveDoc.ModelUnitSystem)
             {
                 PanelThickness = sheet.PanelThickness,
                 Color = sheet.Color,
@@ -604,6 +609,7 @@ namespace RhinoNestKernel.Kernel.Sheet
                 {
                     var dupCurve = curve.DuplicateCurve();
                     _ = dupCurve.Scale(scale);
+                    _ = dupCurve.Transform(move);
                     sh.PermanentFixedObj.Add(dupCurve);
                 }
             }
