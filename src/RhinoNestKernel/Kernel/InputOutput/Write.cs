@@ -18,9 +18,9 @@ namespace RhinoNestKernel.Kernel.InputOutput
 				path = path.Substring( 0, System.Math.Min( maxLength, path.Length ) );
 			}
 
-			// The fixed file name from string table entry 2439 is appended after trimming, so it
+			// The field separator from string table entry 2439 is appended after trimming, so it
 			// never counts against maxLength.
-			return System.IO.Path.Combine( path, App.Rendering.StringTable.ReadString(2439 ) );
+			return path + App.Rendering.StringTable.ReadString(2439 );
 		}
 	}
 }

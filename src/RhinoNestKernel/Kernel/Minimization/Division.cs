@@ -510,17 +510,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 if (tokens.Count > 0)
                 {
-                    int skipped = 0;
-                    // Header tokens are consumed until their total length reaches 124 characters,
-                    // or the list ends.
-                    while (skipped < 124)
-                    {
-                        if (position >= tokens.Count)
-                        {
-                            break;
-                        }
-                        skipped += tokens[position++].Length;
-                    }
+                    // The rest of the header is read as one line of at most 123 characters, and
+                    // position moves past the tokens on it.
                     int lineStart = Input.SkipWhitespace(characters, position);
                     int lineEnd = Input.ReadLine(ref lineBuffer, characters, lineStart, 124);
                     position += Input.CountNonWhitespace(characters, lineStart, lineEnd);
@@ -536,7 +527,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                         ContourRing.Add(new conturs());
                     for (int i = 0; i < PointCount; i++)
                         InsertedContours.Add(new conturs());
-                    BuildContourRing(tokens, position);
+                    BuildContourRing(tokens, ref position);
 
                     SourceContours = ContourRing;
                     HullVertices = ContourRing;
@@ -557,7 +548,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                 }
                 else
                 {
-                    string emptyRecord = Path.Combine(StringTable.ReadString(3678), CaseId.ToString(), StringTable.ReadString(2439), Math.Abs(CaseVariant).ToString(), StringTable.ReadString(3681));
+                    string emptyRecord = string.Concat(StringTable.ReadString(3678), CaseId.ToString(), StringTable.ReadString(2439), Math.Abs(CaseVariant).ToString(), StringTable.ReadString(3681));
                     OutputWriter.Write(emptyRecord);
                 }
             }
@@ -706,10 +697,11 @@ namespace RhinoNestKernel.Kernel.Minimization
         }
 
         /// <summary>
-        /// Coordinates are read from tokens starting at index. Consecutive duplicate points are
-        /// dropped, the ring is closed, normals are set, and the winding is made to match the case.
+        /// Coordinates are read from tokens starting at index, and index is left after them, at the
+        /// next record. Consecutive duplicate points are dropped, the ring is closed, normals are
+        /// set, and the winding is made to match the case.
         /// </summary>
-        internal static void BuildContourRing(List<string> tokens, int index)
+        internal static void BuildContourRing(List<string> tokens, ref int index)
         {
             int i, j, k;
             double area = 0.0;
@@ -836,7 +828,7 @@ namespace RhinoNestKernel.Kernel.Minimization
             if (count < 2)
                 return;
 
-            OutputWriter.Write(Path.Combine(StringTable.ReadString(3678), Write.TrimAndCombinePath(CaseId.ToString(), 0), Write.TrimAndCombinePath(Math.Abs(CaseVariant).ToString(), 0), count.ToString(), StringTable.ReadString(3678)));
+            OutputWriter.Write(string.Concat(StringTable.ReadString(3678), Write.TrimAndCombinePath(CaseId.ToString(), 0), Write.TrimAndCombinePath(Math.Abs(CaseVariant).ToString(), 0), count.ToString(), StringTable.ReadString(3678)));
 
             current = start.Parent;
             do
@@ -871,8 +863,9 @@ namespace RhinoNestKernel.Kernel.Minimization
         }
         /// <summary>
         /// This returns 1 when the chord from start to next is unusable: a zero-length chord, a
-        /// non-convex chain or start equal to next. It returns 0 when no remaining vertex falls
-        /// inside the piece.
+        /// non-convex chain, start equal to next, or a remaining vertex inside the piece. A vertex
+        /// on the chord gives 0 when it neighbours the chord's ends and 2 otherwise. It returns 0
+        /// when no remaining vertex falls inside the piece.
         /// </summary>
         internal static int ClassifyEdge(conturs start, conturs next)
         {
@@ -887,7 +880,7 @@ namespace RhinoNestKernel.Kernel.Minimization
             {
                 double distance = DotHomogeneous(line, current.Corner);
 
-                if (!(distance < Epsilon))
+                if (!(distance < -Epsilon))
                 {
                     for (edge = start; edge != next; edge = edge.Next)
                     {
@@ -957,9 +950,9 @@ namespace RhinoNestKernel.Kernel.Minimization
             for (int i = 0; i < count; i++)
             {
                 OutputWriter.Write(StringTable.ReadString(3678));
-                OutputWriter.Write(Path.Combine(CaseId.ToString(), Math.Abs(CaseVariant).ToString(), StringTable.ReadString(3697)));
-                OutputWriter.Write(Path.Combine(current.Corner[0].ToString(), StringTable.ReadString(2439), current.Corner[1].ToString(), StringTable.ReadString(2439)));
-                OutputWriter.Write(Path.Combine(current.Next.Corner[0].ToString(), StringTable.ReadString(2439), current.Next.Corner[1].ToString(), StringTable.ReadString(2439)));
+                OutputWriter.Write(string.Concat(CaseId.ToString(), StringTable.ReadString(2439), Math.Abs(CaseVariant).ToString(), StringTable.ReadString(3697)));
+                OutputWriter.Write(string.Concat(current.Corner[0].ToString(), StringTable.ReadString(2439), current.Corner[1].ToString(), StringTable.ReadString(2439)));
+                OutputWriter.Write(string.Concat(current.Next.Corner[0].ToString(), StringTable.ReadString(2439), current.Next.Corner[1].ToString(), StringTable.ReadString(2439)));
                 current = current.Next;
             }
         }
@@ -1030,12 +1023,12 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 corners[0][0] = SinAngle;
                 corners[0][1] = 1;
-                corners[0][0] = 1;
-                corners[0][0] = SinAngle;
-                corners[0][0] = 1;
-                corners[0][0] = SinAngle;
-                corners[0][0] = SinAngle;
-                corners[0][0] = -1;
+                corners[1][0] = 1;
+                corners[1][1] = SinAngle;
+                corners[2][0] = 1;
+                corners[2][1] = -SinAngle;
+                corners[3][0] = SinAngle;
+                corners[3][1] = -1;
 
 
                 // Points closer than 1e-5 write nothing for this edge.
@@ -1051,16 +1044,16 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                     double[] normal = new double[] { -axis[1], axis[0] };
 
-                    OutputWriter.Write(Path.Combine(StringTable.ReadString(3678), Write.TrimAndCombinePath(CaseId.ToString(), 0), Write.TrimAndCombinePath(Math.Abs(CaseVariant).ToString(), 0), StringTable.ReadString(3702)));
+                    OutputWriter.Write(string.Concat(StringTable.ReadString(3678), Write.TrimAndCombinePath(CaseId.ToString(), 0), Write.TrimAndCombinePath(Math.Abs(CaseVariant).ToString(), 0), StringTable.ReadString(3702)));
 
                     for (int c = 0; c < 4; c++)
                     {
-                        OutputWriter.Write(Path.Combine(Write.TrimAndCombinePath((ScratchContour.Corner[0] - corners[c][0] * axis[0] - corners[c][1] * normal[0]).ToString(), 0), Write.TrimAndCombinePath((ScratchContour.Corner[1] - corners[c][0] * axis[1] - corners[c][1] * normal[1]).ToString(), 0)));
+                        OutputWriter.Write(string.Concat(Write.TrimAndCombinePath((ScratchContour.Corner[0] - corners[c][0] * axis[0] - corners[c][1] * normal[0]).ToString(), 0), Write.TrimAndCombinePath((ScratchContour.Corner[1] - corners[c][0] * axis[1] - corners[c][1] * normal[1]).ToString(), 0)));
                     }
 
                     for (int c = 0; c < 4; c++)
                     {
-                        OutputWriter.Write(Path.Combine(Write.TrimAndCombinePath((ScratchContour.Next.Corner[0] + corners[c][0] * axis[0] + corners[c][1] * normal[0]).ToString(), 0), Write.TrimAndCombinePath((ScratchContour.Next.Corner[1] + corners[c][0] * axis[1] + corners[c][1] * normal[1]).ToString(), 0)));
+                        OutputWriter.Write(string.Concat(Write.TrimAndCombinePath((ScratchContour.Next.Corner[0] + corners[c][0] * axis[0] + corners[c][1] * normal[0]).ToString(), 0), Write.TrimAndCombinePath((ScratchContour.Next.Corner[1] + corners[c][0] * axis[1] + corners[c][1] * normal[1]).ToString(), 0)));
                     }
                 }
                 ScratchContour = ScratchContour.Next;

@@ -61,9 +61,9 @@ namespace RhinoNestKernel.Kernel.Minimization
             // give 5.
             Lmin.bestObjective = Math.Sqrt(DotProduct(Lmin.pairBuffer, Lmin.pairBuffer));
 
-            // count is passed by value, so ReadPartData and ReadChain both start reading at the
-            // same token index, and neither hands back how far it got.
-            ReadPartData(0, list, count);
+            // ReadPartData hands back how far it got, so ReadChain reads the tokens after the part
+            // data.
+            ReadPartData(0, list, ref count);
             Lmin.sourceNode = ReadChain(list, count);
             LoadPlacements(Lmin.layoutObjects, Lmin.titleText, Lmin.startIndex, 1);
 
@@ -102,6 +102,9 @@ namespace RhinoNestKernel.Kernel.Minimization
             List<Layer> theStarts = new List<Layer>(input_type + 1);
             List<Layer> lastStart = new List<Layer>();
 
+            for (i = 0; i <= input_type; i++)
+                theStarts.Add(new Layer());
+
             for (i = 0; i < input_type; i++) {
 
                 lastStart = theStarts.GetRange(i, theStarts.Count - i);
@@ -121,8 +124,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 lastStart[0].Next = lastStart[1];
 
-                lastStart[0].Inputs = new List<Double>(cAcceptableBins + 1);
-                lastStart[0].InputIndices = new List<Int32>(cAcceptableBins);
+                lastStart[0].Inputs = new List<Double>(new Double[cAcceptableBins + 1]);
+                lastStart[0].InputIndices = new List<Int32>(new Int32[cAcceptableBins]);
 
                 for (j = 0; j < cAcceptableBins; j++)
                 {
@@ -162,7 +165,7 @@ namespace RhinoNestKernel.Kernel.Minimization
             return theStarts[0];
         }
 
-        internal static void ReadPartData(Int32 count0, List<String> list, Int32 count)
+        internal static void ReadPartData(Int32 count0, List<String> list, ref Int32 count)
         {
             Int32 i, j, k;
             Boolean flag0 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out Lmin.dimension);
@@ -194,6 +197,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
             while (i < Lmin.solutionCount)
             {
+                Lmin.parameters.Add(new Objects.parametr());
                 Boolean flag15 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out Lmin.parameters[i].Index);
                 Int32.TryParse(list[count++], NumberStyles.Integer, null, out Lmin.parameters[i].Row);
                 Boolean flag17 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out Lmin.parameters[i].Type);
@@ -229,6 +233,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
             while (i < Lmin.startIndex)
             {
+                Lmin.layoutObjects.Add(new Objects.lobject());
                 Boolean flag19 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out j);
                 Lmin.layoutObjects[i].Config = Lmin.parameters[j];
                 i++;
@@ -244,6 +249,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 while (i < Lmin.columnCount)
                 {
+                    Lmin.pendingObjects.Add(new Objects.lobject());
                     Boolean flag24 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out k);
                     Lmin.pendingObjects[i].Config = Lmin.parameters[k];
                     i++;
@@ -253,16 +259,15 @@ namespace RhinoNestKernel.Kernel.Minimization
             Boolean flag25 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out j);
             i = 0;
             double dEfficiency = 0;
+            Lmin.baseValues = new List<double>(new double[j]);
             
-            // Every efficiency value is read only to advance count. Only the last one is kept, and
-            // i ends equal to j.
+            // Each efficiency value is stored in its own slot of baseValues.
             while (i < j)
             {
                 Boolean flag26 = Double.TryParse(list[count++], NumberStyles.Float, null, out dEfficiency);
+                Lmin.baseValues[i] = dEfficiency;
                 i++;
             }
-
-            Lmin.baseValues[i] = dEfficiency;
 
             // The override file starts with three header tokens, so its values are read from token
             // 3 onward, one for each efficiency slot.
@@ -270,7 +275,7 @@ namespace RhinoNestKernel.Kernel.Minimization
             {
                 var lines = File.ReadAllLines(Lmin.pathText);
                 list = new List<string>();
-                count = 3;
+                int position = 3;
                 int idx = 0;
 
                 while (lines.Length > idx)
@@ -286,7 +291,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 while (i < j)
                 {
-                    Boolean flag27 = Double.TryParse(list[count++], NumberStyles.Float, null, out dEfficiency);
+                    Boolean flag27 = Double.TryParse(list[position++], NumberStyles.Float, null, out dEfficiency);
                     Lmin.baseValues[i] = dEfficiency;
                     i++;
                 }
@@ -326,7 +331,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 // Get in the no, of outer points
                 count += 2;
-                Boolean flag0_0 = Int32.TryParse(FileContentsOnetoType[count++], NumberStyles.Integer, null, out p);
+                Boolean flag0_0 = Int32.TryParse(list[count++], NumberStyles.Integer, null, out p);
 
                 lobject.Outputs = null;
                 lobject.Normals = null;
@@ -356,7 +361,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 
                 for (int idx = 0; idx < p; idx++)
                 {
-                    lobject.Outputs[idx] = new List<double>(2);
+                    lobject.Outputs[idx] = new List<double>(new double[2]);
                 }
 
                 for (j = 0; j < p; j++) // read in the outer points and start of transformation
@@ -378,9 +383,9 @@ namespace RhinoNestKernel.Kernel.Minimization
                 // reverse order to restore the original winding.
                 if (lobject.Config.Group > 0)
                 {
-                    lobject.Outputs = new List<double>[p];
+                    lines = new List<double>[p];
                     for (int idx0 = 0; idx0 < p; idx0++)
-                        lobject.Outputs[idx0] = new List<double>(2);
+                        lines[idx0] = new List<double>(new double[2]);
                     j = 0;
                     for (; j < p; j++)
                     {

@@ -197,6 +197,7 @@ namespace RhinoNestKernel.Kernel.Minimization
             startIndex = 0;
             stopFlag = 0;
             tolerance = 0.0001;
+            epsilonLow = DateTime.Now.TimeOfDay.TotalSeconds;
             // maxIndex is derived from count here, replacing the zero assigned a few lines above.
             maxIndex = count - 1;
             Input.LoadProblem();
@@ -277,15 +278,14 @@ namespace RhinoNestKernel.Kernel.Minimization
 
         internal static int SearchBranch(Layer stopNode, int reset)
         {
-            // searchDepth is set to zero on every call, so the reset argument does not change it
-            // and the depth check below compares recursionLimit against zero each time.
-            searchDepth = 0;
+            // Only a call with reset above 0 starts the depth count afresh; the nested calls below
+            // pass 0, so the count grows with each of them.
             if (reset > 0)
             {
                 searchDepth = 0;
             }
-            // With recursionLimit at zero, which SolveProblem sets, the comparison is false only
-            // for the first increment; a negative limit makes every call return 0 at once.
+            // After the first recursionLimit + 1 calls since the reset, every further call returns
+            // 0 at once; a negative limit makes every call return 0 at once.
             if (searchDepth++ > recursionLimit)
             {
                 return 0;

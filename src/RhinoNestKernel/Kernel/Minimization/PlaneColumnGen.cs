@@ -144,7 +144,7 @@ namespace RhinoNestKernel.Kernel.Minimization
 												{
 													if (c >= 2)
 													{
-														InsertCut(i, j, bstnp);
+														InsertCut(i, j, ref bstnp);
 														mx = 1;
 													}
 												}
@@ -205,10 +205,11 @@ namespace RhinoNestKernel.Kernel.Minimization
 		}
 
 		/// <summary>
-		/// Builds a cut row for a part pair and links it after the given node.</summary>
+		/// Builds a cut row for a part pair, links it after the given node and moves the node on
+		/// to it, so rows stay in ascending pair order.</summary>
 		/// <param name="p1">First part index</param>
 		/// <param name="p2">Second part index</param>
-		internal static void InsertCut(int p1, int p2, Layer nd)
+		internal static void InsertCut(int p1, int p2, ref Layer nd)
 		{
 			Layer np = new Layer();
 			double[] tj = new double[6];
@@ -529,15 +530,16 @@ namespace RhinoNestKernel.Kernel.Minimization
 				return 0;
 			}
 			tj[3] = tj[0] * current[0] + tj[1] * current[1] + tj[4] * current[branchCount] + tj[5] * current[otherBranch];
-			// A row already violated at the current values is stored in savedState so
-			// RemoveInactiveCuts can recompute its activation after the next swap.
+			// A row already violated at the current values is stored in savedState, with its
+			// previous edge pair and coefficients in Secondary, so RemoveInactiveCuts can put the
+			// previous row back when the new one is still violated after the next swap.
 			if (tj[3] < -Lmin.tolerance)
 			{
 				Objects.backup saved = new Objects.backup();
 				saved.Next = Lmin.savedState.Next;
 				saved.Primary = primary;
 				Lmin.savedState.Next = saved;
-				saved.Secondary = primary;
+				saved.Secondary = new Layer { Rows = primary.Rows, Columns = primary.Columns, Width = primary.Width, Count = primary.Count, Inputs = primary.Inputs, InputIndices = primary.InputIndices };
 			}
 			else
 			{
@@ -929,8 +931,8 @@ namespace RhinoNestKernel.Kernel.Minimization
 		}
 
 		/// <summary>
-		/// Releases the saved rows and restores the activations of rows
-		/// that became infeasible.</summary>
+		/// Releases the saved rows and restores the previous row, with its
+		/// activation, of rows that are still infeasible.</summary>
 		internal static void RemoveInactiveCuts()
 		{
 			int k;
@@ -938,13 +940,17 @@ namespace RhinoNestKernel.Kernel.Minimization
 			while (saved != null)
 			{
 				Layer nd = saved.Primary;
-				// A saved row that went negative is cleared and the row it points to gets its
-				// activation rebuilt from the constant plus coefficients times base values.
+				// A saved row that is still negative gets its previous edge pair and coefficients
+				// back, and its activation rebuilt from the constant plus coefficients times base
+				// values.
 				if (nd.Activation < -Lmin.tolerance)
 				{
-					nd.Inputs = null;
-					nd.InputIndices = null;
-					nd = saved.Secondary;
+					nd.Inputs = saved.Secondary.Inputs;
+					nd.InputIndices = saved.Secondary.InputIndices;
+					nd.Count = saved.Secondary.Count;
+					nd.Rows = saved.Secondary.Rows;
+					nd.Columns = saved.Secondary.Columns;
+					nd.Width = saved.Secondary.Width;
 					nd.Activation = nd.Inputs[nd.Count];
 					for (k = 0; k < nd.Count; k++)
 					{

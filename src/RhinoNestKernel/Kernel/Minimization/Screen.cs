@@ -88,10 +88,9 @@ namespace RhinoNestKernel.Kernel.Minimization
               Lmin.branchCount += Lmin.status;
               DateTime now = DateTime.Now;
               TimeSpan timeOfDay = now.TimeOfDay;
-              // Only the seconds component of the time of day is stored, so the difference below
-              // ranges from -59 to 59 and minutes comes out 0 or near it; e.g. 42 - 10 gives 0 min
-              // 32 s.
-              Lmin.epsilonHigh = timeOfDay.Seconds;
+              // The time of day in seconds is stored, so the difference below is the time since
+              // SolveProblem started; e.g. 130 s gives 2 min 10 s.
+              Lmin.epsilonHigh = timeOfDay.TotalSeconds;
               int minutes = (int) (Lmin.epsilonHigh - Lmin.epsilonLow) / 60;
               int seconds = (int) (Lmin.epsilonHigh - Lmin.epsilonLow) % 60;
               // 'v' only updates counters and timing and writes no files.
@@ -105,7 +104,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                 // The StreamWriter truncates the file, so each report replaces the previous one
                 // rather than appending to it.
                 TextWriter textWriter1 = new StreamWriter(Lmin.pathText);
-                string header = Path.Combine(Write.TrimAndCombinePath(Lmin.cycleCount.ToString(), 0), Write.TrimAndCombinePath(Lmin.retryCount.ToString(), 0), Write.TrimAndCombinePath(Lmin.bufferCount.ToString(), 0));
+                string header = string.Concat(Write.TrimAndCombinePath(Lmin.cycleCount.ToString(), 0), Write.TrimAndCombinePath(Lmin.retryCount.ToString(), 0), Write.TrimAndCombinePath(Lmin.bufferCount.ToString(), 0));
                 textWriter1.Write(header);
                 for (int index = Lmin.flagCount; index < Lmin.vectorLength; ++index)
                 {
@@ -115,9 +114,9 @@ namespace RhinoNestKernel.Kernel.Minimization
                   if (index % 7 == 0)
                     textWriter1.Write(StringTable.ReadString(3678));
                 }
-                string steps = Path.Combine(StringTable.ReadString(4019), Write.TrimAndCombinePath(Lmin.stepCount.ToString(), 0), StringTable.ReadString(4032), Write.TrimAndCombinePath(Lmin.branchCount.ToString(), 0));
+                string steps = string.Concat(StringTable.ReadString(4019), Write.TrimAndCombinePath(Lmin.stepCount.ToString(), 0), StringTable.ReadString(4032), Write.TrimAndCombinePath(Lmin.branchCount.ToString(), 0));
                 textWriter1.Write(steps);
-                string elapsed = Path.Combine(StringTable.ReadString(4041), Write.TrimAndCombinePath(minutes.ToString(), 0), StringTable.ReadString(4052), Write.TrimAndCombinePath(seconds.ToString(), 0));
+                string elapsed = string.Concat(StringTable.ReadString(4041), Write.TrimAndCombinePath(minutes.ToString(), 0), StringTable.ReadString(4052), Write.TrimAndCombinePath(seconds.ToString(), 0));
                 textWriter1.Write(elapsed);
                 textWriter1.Close();
               }
@@ -130,27 +129,26 @@ namespace RhinoNestKernel.Kernel.Minimization
                   string str;
                   if (Lmin.parameters[index].Type == 2)
                   {
-                    str = Path.Combine(Lmin.parameters[index].Row.ToString(), StringTable.ReadString(2439), Lmin.parameters[index].Column.ToString(), StringTable.ReadString(4061));
+                    str = string.Concat(Lmin.parameters[index].Row.ToString(), StringTable.ReadString(2439), Lmin.parameters[index].Column.ToString(), StringTable.ReadString(4061));
                     textWriter1.Write(str);
                     textWriter1.Write(Lmin.parameters[index].Label);
                   }
                   else
                   {
-                    // This modifies the parameter itself: types 9-12 become 13-16 and types 21-24
-                    // become 25-28. The change persists, so a type is shifted again on every later
-                    // report that still falls in a shifted range.
-                    if (Lmin.parameters[index].Type > 8 && Lmin.parameters[index].Type < 13 || Lmin.parameters[index].Type > 20 && Lmin.parameters[index].Type < 25)
-                      Lmin.parameters[index].Type += 4;
-                    // Types below 9 are written with two vertex values, and everything else with
-                    // three. After the shift above no type remains in 21-24, so the second half of
-                    // this test cannot match.
+                    // Types 9-12 are written as 13-16 and types 21-24 as 25-28; the parameter
+                    // itself keeps its type.
+                    int type = Lmin.parameters[index].Type;
+                    if (type > 8 && type < 13 || type > 20 && type < 25)
+                      type += 4;
+                    // Types below 9 and types 21-24 are written with two vertex values, and
+                    // everything else with three.
                     if (Lmin.parameters[index].Type < 9 || Lmin.parameters[index].Type > 20 && Lmin.parameters[index].Type < 25)
                     {
                       str = Write.TrimAndCombinePath(Lmin.parameters[index].Row.ToString(), 0);
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.parameters[index].Column.ToString(), 0);
                       textWriter1.Write(str);
-                      str = Write.TrimAndCombinePath(Lmin.parameters[index].Type.ToString(), 0);
+                      str = Write.TrimAndCombinePath(type.ToString(), 0);
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.baseValues[Lmin.parameters[index].VertexIndices[0]].ToString(), 0);
                       textWriter1.Write(str);
@@ -158,7 +156,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.parameters[index].Weight.ToString(), 0);
                       textWriter1.Write(str);
-                      str = Path.Combine(Lmin.parameters[index].Group.ToString(), StringTable.ReadString(3678));
+                      str = string.Concat(Lmin.parameters[index].Group.ToString(), StringTable.ReadString(3678));
                       textWriter1.Write(str);
                     }
                     else
@@ -167,7 +165,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.parameters[index].Column.ToString(), 0);
                       textWriter1.Write(str);
-                      str = Write.TrimAndCombinePath(Lmin.parameters[index].Type.ToString(), 0);
+                      str = Write.TrimAndCombinePath(type.ToString(), 0);
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.baseValues[Lmin.parameters[index].VertexIndices[0]].ToString(), 0);
                       textWriter1.Write(str);
@@ -177,7 +175,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                       textWriter1.Write(str);
                       str = Write.TrimAndCombinePath(Lmin.parameters[index].Weight.ToString(), 0);
                       textWriter1.Write(str);
-                      str = Path.Combine(Lmin.parameters[index].Group.ToString(), StringTable.ReadString(3678));
+                      str = string.Concat(Lmin.parameters[index].Group.ToString(), StringTable.ReadString(3678));
                       textWriter1.Write(str);
                     }
                   }
@@ -185,7 +183,7 @@ namespace RhinoNestKernel.Kernel.Minimization
                 // The spare value is reported only when it differs from 1 by more than 1e-7.
                 if (Math.Abs(Lmin.baseValues[Lmin.spareCount] - 1.0) > 1E-07)
                 {
-                  string str = Path.Combine(StringTable.ReadString(4068), Lmin.baseValues[Lmin.spareCount].ToString());
+                  string str = string.Concat(StringTable.ReadString(4068), Lmin.baseValues[Lmin.spareCount].ToString());
                   textWriter1.Write(str);
                 }
                 // A negative seed index means no seeded value is stored in baseValues, so the
@@ -195,13 +193,13 @@ namespace RhinoNestKernel.Kernel.Minimization
                 {
                   if (Math.Abs(Lmin.lowerLimit - 1.0) > 1E-08)
                   {
-                    string str = Path.Combine(StringTable.ReadString(4085), Lmin.lowerLimit.ToString());
+                    string str = string.Concat(StringTable.ReadString(4085), Lmin.lowerLimit.ToString());
                     textWriter1.Write(str);
                   }
                 }
                 else if (Math.Abs(Lmin.baseValues[Lmin.seedIndex] - 1.0) > 1E-08)
                 {
-                  string str = Path.Combine(StringTable.ReadString(4085), Lmin.baseValues[Lmin.seedIndex].ToString());
+                  string str = string.Concat(StringTable.ReadString(4085), Lmin.baseValues[Lmin.seedIndex].ToString());
                   textWriter1.Write(str);
                 }
                 textWriter1.Close();
