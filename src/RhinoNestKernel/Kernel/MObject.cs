@@ -288,6 +288,12 @@ namespace RhinoNestKernel.Kernel
             cPre = 0;
             i1 = 0;
 
+            // An empty breakpoint list gives null before the loop below reads Breakpoints[0].
+            if (inwork.Breakpoints.Count == 0)
+            {
+                return null;
+            }
+
             // Each pass reads Breakpoints[i1], so Breakpoints must hold at least mO_iCut entries.
             for (; i1 < mO_iCut; i1++)
             {
@@ -315,13 +321,6 @@ namespace RhinoNestKernel.Kernel
                     NestingObject.CopyMirrored(m_pLine[cPos * i1], m_pLine[cPos * i1 + 1], ValuesRhinoNest.CellWidth, ValuesRhinoNest.CellHeight);
                 }
                 work.Breakpoints = null;
-            }
-
-            // An empty breakpoint list gives null, but this check comes only after the loop has
-            // already read Breakpoints[0].
-            if (inwork.Breakpoints.Count == 0)
-            {
-                return null;
             }
 
             // cPre is always 0 here, so this cuts the chain at the same node as before.

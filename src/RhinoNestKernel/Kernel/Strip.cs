@@ -89,7 +89,7 @@ namespace RhinoNestKernel.Kernel
             // bounds the strips of the group walked just before the current one.
             var skCurr = ValuesRhinoNest.Values.CurrentStrip.Next;
             var skPrev = ValuesRhinoNest.Values.CurrentStrip.Next;
-            var skAtNextStripsInSlice = ValuesRhinoNest.Values.CurrentStrip;
+            var skAtNextStripsInSlice = ValuesRhinoNest.Values.CurrentStrip.Next;
 
             while (skCurr != null)
             {
@@ -117,8 +117,8 @@ namespace RhinoNestKernel.Kernel
                 while (skCurr != null && skCurr.Level == j);
 
                 // Shift the window: the group just ranked becomes the reference for the next
-                // group. On the first group the window is empty (head to head), so its ranks stay
-                // as they are.
+                // group. On the first group the window is empty (first strip to first strip), so
+                // its ranks stay as they are.
                 skAtNextStripsInSlice = skPrev;
                 skPrev = skCurr;
             }

@@ -227,8 +227,8 @@ namespace RhinoNestKernel.Kernel.Nesting
 		/// <summary>
 		/// Tests candidate y positions in the interval (lower, upper) at column x for every stored
 		/// rotation and returns the best rotation index, or -1. The strip bounds themselves are
-		/// tried only at the open ends: lower when there is no previous strip, and upper when a
-		/// next strip exists.
+		/// tried only where they meet the placed part: lower when previousStrip is null, which
+		/// callers pass for all but a column's first strip, and upper when a next strip exists.
 		/// </summary>
 		internal static int ScanStrips(int count, int criterion, double x, double lower, double upper, ref double bestValue, ref double bestY, FeasibleStrip nextStrip, FeasibleStrip previousStrip, ref int fits)
 		{
@@ -411,8 +411,8 @@ namespace RhinoNestKernel.Kernel.Nesting
 						int index;
 						if (!distanceMode)
 						{
-							// Only the first strip in a column has previous == first, so only that
-							// strip tries its lower bound.
+							// Only the first strip in a column passes first as previous, so only that
+							// strip skips its lower bound, the open bottom end of the column.
 							index = ScanStrips(angleCount, criterion, (column - startColumn) * ValuesRhinoNest.CellWidth, (current.Bounds[0] - baseRow) * ValuesRhinoNest.CellHeight, (current.Bounds[1] - baseRow) * ValuesRhinoNest.CellHeight, ref bestValue, ref offsetY, current.Next, first, ref fits);
 						}
 						else
@@ -713,6 +713,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 					}
 					if (found)
 					{
+						tail.Next = null;
 						objects[i] = anchor.Next;
 					}
 				}
@@ -825,6 +826,7 @@ namespace RhinoNestKernel.Kernel.Nesting
 				}
 				if (found)
 				{
+					tail.Next = null;
 					objects[i] = anchor.Next;
 				}
 			}

@@ -93,6 +93,7 @@ namespace RhinoNestKernel.Kernel.Nesting
                     if (ValuesRhinoNest.RemainingObjects[i].Side == -ValuesRhinoNest.RemainingObjects[j].Side)
                     {
                         int automated_stack_number = 0;
+                        ValuesRhinoNest.RemainingObjects[stack_ID].Flag = automated_stack_number;
                         ValuesRhinoNest.Values.CellX = nToBePacked + nToBePacked / 2;
                         ValuesRhinoNest.RemainingObjects[j].Flag = nToBePacked;
                         ValuesRhinoNest.RemainingObjects[i].Flag = nToBePacked;
@@ -104,7 +105,6 @@ namespace RhinoNestKernel.Kernel.Nesting
                         {
                             ValuesRhinoNest.Values.CellsY[k] = stack_ID;
                         }
-                        ValuesRhinoNest.RemainingObjects[stack_ID].Flag = automated_stack_number;
                         break;
                     }
                 }
@@ -963,7 +963,7 @@ namespace RhinoNestKernel.Kernel.Nesting
                                         (ValuesRhinoNest.Values.StartTicks == ValuesRhinoNest.Values.EndTicks &&
                                                   ValuesRhinoNest.Values.MaxAngle <
                                                   ValuesRhinoNest.Values.StepSize)) ||
-                                  (nMasters == 0 && (ValuesRhinoNest.Values.InitialAngle < ValuesRhinoNest.Values.Spacing ||
+                                  (nMasters == 0 && ValuesRhinoNest.Values.BestCount == 0 && (ValuesRhinoNest.Values.InitialAngle < ValuesRhinoNest.Values.Spacing ||
                                                                 (Math.Abs(ValuesRhinoNest.Values.InitialAngle -
                                                                                 ValuesRhinoNest.Values.Spacing) < double.Epsilon &&
                                                                  ValuesRhinoNest.Values.MaxAngle <

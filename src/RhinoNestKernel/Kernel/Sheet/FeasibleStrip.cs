@@ -151,11 +151,11 @@ namespace RhinoNestKernel.Kernel.Sheet
 
 		/// <summary>
 		/// Makes the same checks as CreateFeasibleStrips but returns only whether any offset
-		/// survives. Unlike CreateFeasibleStrips, it reads item.Evaluations without a null check.
+		/// survives.
 		/// </summary>
 		internal static bool CanPlace(MObject item, int row, int levelLimit)
 		{
-			if (ValuesRhinoNest.Values.Evaluators != null)
+			if (ValuesRhinoNest.Values.Evaluators != null && item.Evaluations != null)
 			{
 				for (int i = 0; i < item.Slot; i++)
 				{
