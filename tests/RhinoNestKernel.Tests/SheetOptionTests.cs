@@ -59,18 +59,22 @@ namespace RhinoNestKernel.Tests
     }
 
     [Fact]
-    public void FillHolesWithNoOtherPartLeftStillNests()
+    public void FillHolesWithNoOtherPartLeftOrNoCopyOfThePlateStillNests()
     {
-      var om = new ObjectManager();
-      int plate = om.Add(Plate(2));
-      om.Add(Layout.Part(Rect(0, 0, 60, 40), 0));
-      var p = Layout.Quick();
-      p.FillHoles = true;
+      // the plate's copies, then the small part's with a plate of no copies, whose holes are on no sheet
+      foreach (var copies in new[] { new[] { 2, 0 }, new[] { 0, 2 } })
+      {
+        var om = new ObjectManager();
+        int plate = om.Add(Plate(copies[0]));
+        int small = om.Add(Layout.Part(Rect(0, 0, 60, 40), copies[1]));
+        var p = Layout.Quick();
+        p.FillHoles = true;
 
-      var nesting = Layout.Nest(om, () => new RhinoNestSheet(1000, 500), p).Single();
+        var nesting = Layout.Nest(om, () => new RhinoNestSheet(1000, 500), p).Single();
 
-      Assert.Equal(new[] { plate, plate }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
-      Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
+        Assert.Equal(new[] { copies[0] > 0 ? plate : small, copies[0] > 0 ? plate : small }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
+        Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
+      }
     }
 
     [Fact]

@@ -215,6 +215,10 @@ namespace RhinoNestKernel.Nesting
 				if (totalCopies <= holeCopies + 1)
 					break;
 
+				// A part with no copies is placed on no sheet, so its holes take no parts.
+				if (obj.Parameters.Copies == 0)
+					continue;
+
 				List<Curve> holes;
 				if (!obj.DetectHoles(Parameters.DistancePrecision, minLength, smallestArea, out holes))
 					continue;
