@@ -102,8 +102,8 @@ namespace RhinoNestKernel.Tests
         }
         else
         {
-          // a quarter-degree search: within 0.2 of the 10 wide side
-          Assert.InRange(criterion == MinimizeCrtirion.X ? size.X : size.Y, 10, 10.2);
+          // a quarter-degree search, then the straight left side lined up with Y
+          Assert.InRange(criterion == MinimizeCrtirion.X ? size.X : size.Y, 10, 10.01);
           Assert.InRange(criterion == MinimizeCrtirion.X ? size.Y : size.X, 29.9, 30.1);
         }
       }

@@ -426,6 +426,8 @@ namespace RhinoNestKernel.Remap
             // Set the plane where the profile should be
             Plane PP = new Plane(centroid, Vector3d.XAxis, Vector3d.YAxis);
             bool rotate0 = PP.Rotate(minRotation, Plane.WorldXY.Normal, centroid);
+            // The sweep left the duplicate a full turn on; it is turned back to the chosen rotation
+            dupe.Rotate(minRotation - currentRotation, Plane.WorldXY.Normal, centroid);
             // Line up the curve to the XY plane
             BoundingBox b = dupe.GetBoundingBox(false);
             Point3d p0 = new Point3d(b.Min);
@@ -445,7 +447,7 @@ namespace RhinoNestKernel.Remap
                 double rotation = Vector3d.VectorAngle(Vector3d.YAxis, v, Plane.WorldXY);
                 p0.Transform(Transform.Rotation(-rotation, Plane.WorldXY.Normal, p0));
                 dupe.Transform(Transform.Rotation(-rotation, Plane.WorldXY.Normal, p0));
-                bool rotatePP = PP.Rotate(rotation, Plane.WorldXY.Normal, p0);
+                bool rotatePP = PP.Rotate(-rotation, Plane.WorldXY.Normal, p0);
                 bool translate = PP.Translate(new Vector3d(-p0.X, -p0.Y, 0));
                 bool moveDupe = dupe.Translate(new Vector3d(-p0.X, -p0.Y, 0));
             }
