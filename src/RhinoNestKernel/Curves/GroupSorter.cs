@@ -45,7 +45,8 @@ namespace RhinoNestKernel.Curves
 				}
 
 				var rhinoObject = RhinoDoc.ActiveDoc.Objects.Find( id );
-				if( rhinoObject.GroupCount > 0 )
+				// An id that is not in the document belongs to no group.
+				if( rhinoObject != null && rhinoObject.GroupCount > 0 )
 				{
 					int largestCount = 0;
 					int largestGroup = -1;
@@ -99,7 +100,14 @@ namespace RhinoNestKernel.Curves
 				}
 				else if( groupObject.Geometry.HasBrepForm )
 				{
-					curve = CurveConversion.GetLargestFaceBoundary( groupObject.Geometry as Brep );
+					// An extrusion or surface is not a Brep; it is converted to one. With no
+					// planar face there is no boundary, and the object is skipped.
+					curve = CurveConversion.GetLargestFaceBoundary( Brep.TryConvertBrep( groupObject.Geometry ) );
+					if( curve == null )
+					{
+						skippedIds.Add( groupObject.Id );
+						continue;
+					}
 				}
 				else
 				{

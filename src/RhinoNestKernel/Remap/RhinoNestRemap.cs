@@ -161,7 +161,7 @@ namespace RhinoNestKernel.Remap
                     Guid guid = ids[i];
                     if (!sorter.UsedGuids.Contains(guid))
                     {
-                        geometry.Add(RhinoDoc.ActiveDoc.Objects.Find(guid).Geometry);
+                        geometry.Add(RhinoDoc.ActiveDoc.Objects.Find(guid)?.Geometry);
                     }
                     else
                     {
