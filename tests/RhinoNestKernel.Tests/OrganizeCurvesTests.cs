@@ -76,6 +76,33 @@ namespace RhinoNestKernel.Tests
     }
 
     [Fact]
+    public void ALaterSortReusesTheStoredPartsAndStoresItsOwn()
+    {
+      // a manager that holds a part already; an outline, then the outline again with a new island in it and a new frame around it
+      var om = new ObjectManager();
+      om.Add(Layout.Part(Rect(0, 0, 10, 10), 1));
+      var outline = InDocument(Rect(0, 0, 100, 50));
+      var organizer = new OrganizeCurves2(outline, om);
+      Assert.Equal(CheckCurvesResult.OK, organizer.Sort());
+      var part = Assert.Single(organizer.Result);
+      Assert.Same(part, om.Objects[part.Id]);
+
+      var input = outline.Concat(InDocument(Rect(10, 10, 10, 10), Rect(-50, -50, 200, 150))).ToList();
+      organizer = new OrganizeCurves2(input, om);
+      Assert.Equal(CheckCurvesResult.OK, organizer.Sort());
+      var frame = Assert.Single(organizer.Result);
+      Assert.Equal(30000, Area(frame.ExternalCurve));
+      Assert.Equal(2, frame.ContainedCurves.Count());
+      Assert.All(input, t => Assert.Equal(frame.Id, om.GuidInternalRootIdMap[t.Item2]));
+      Assert.Equal(2, om.Objects.Count);
+      Assert.Same(frame, om.Objects[frame.Id]);
+      // only stored curves: their part again
+      organizer = new OrganizeCurves2(outline, om);
+      Assert.Equal(CheckCurvesResult.OK, organizer.Sort());
+      Assert.Same(frame, Assert.Single(organizer.Result));
+    }
+
+    [Fact]
     public void HolesGoToTheOutlineWhicheverCurveComesFirst()
     {
       // a hole listed before its outline; an outline listed before its hole and an island inside that hole

@@ -128,8 +128,9 @@ namespace RhinoNestKernel.Curves
 		public CheckCurvesResult Sort( )
 		{
 			ClassifyInputCurves( );
-			// A part needs at least one closed outline, so without one no sorting is done.
-			if( _closedCurves.Count == 0 )
+			// A part needs at least one closed outline, so without one (and no part reused from the
+			// manager) no sorting is done.
+			if( _closedCurves.Count == 0 && _objects.Count == 0 )
 			{
 				return CheckCurvesResult.NoClosedCures;
 			}
@@ -194,10 +195,10 @@ namespace RhinoNestKernel.Curves
 		private void StoreResult( )
 		{
 			_manager.UpdateUsedIds( _lastId );
-			// Parts are added to the manager only when it holds none yet.
-			if( _manager.Objects.Count == 0 )
+			// Parts are added to the manager unless it holds them already (parts reused from it).
+			foreach( var item in _objects )
 			{
-				foreach( var item in _objects )
+				if( !_manager.Objects.ContainsKey( item.Id ) )
 				{
 					_manager.Objects.Add( item.Id, item );
 				}
@@ -211,13 +212,18 @@ namespace RhinoNestKernel.Curves
 			{
 				return;
 			}
-			int curveIndex = _closedCurves.Pop( );
-			var firstObject = new RhinoNestObject( _indexIdMap[ curveIndex ], _inputCurves[ curveIndex ] );
-			if( !_curvesOnly )
+			int curveIndex;
+			// With parts reused from the manager, the first curve is checked against them like the rest.
+			if( _objects.Count == 0 )
 			{
-				_manager.GuidInternalRootIdMap.Add( _inputIds[ curveIndex ], _indexIdMap[ curveIndex ] );
+				curveIndex = _closedCurves.Pop( );
+				var firstObject = new RhinoNestObject( _indexIdMap[ curveIndex ], _inputCurves[ curveIndex ] );
+				if( !_curvesOnly )
+				{
+					_manager.GuidInternalRootIdMap.Add( _inputIds[ curveIndex ], _indexIdMap[ curveIndex ] );
+				}
+				_objects.Add( firstObject );
 			}
-			_objects.Add( firstObject );
 			while( _closedCurves.Count > 0 )
 			{
 				curveIndex = _closedCurves.Pop( );
@@ -275,6 +281,8 @@ namespace RhinoNestKernel.Curves
 							{
 								_manager.AssignRootId( newObject.Id, _objects[ index ].Id );
 							}
+							// A part reused from the manager is now a hole and no part of its own.
+							_manager.Objects.Remove( _objects[ index ].Id );
 							_objects.RemoveAt( index );
 						}
 					}
