@@ -72,7 +72,8 @@ namespace RhinoNestKernel.Tests
 
         var nesting = Layout.Nest(om, () => new RhinoNestSheet(1000, 500), p).Single();
 
-        Assert.Equal(new[] { copies[0] > 0 ? plate : small, copies[0] > 0 ? plate : small }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
+        int placed = copies[0] > 0 ? plate : small;
+        Assert.Equal(new[] { placed, placed }, nesting.NestingSheetResult.ObjectsResults.Select(r => r.ItemIdent));
         Layout.AssertValid(Layout.Placed(om, nesting), Layout.SheetOutline(nesting));
       }
     }
