@@ -17,7 +17,6 @@ namespace RhinoNestKernel.Kernel.Sheet
     /// </summary>
     public class RhinoNestSheet
     {
-        private double _areaFromCurve = -1;
         private Polyline _originalCurvePolyline;
         private List<Curve> _permanentFixedObj;
         private List<Polyline> _permanentFixedObjPolyLine;
@@ -452,9 +451,7 @@ namespace RhinoNestKernel.Kernel.Sheet
                 }
             }
 
-            _areaFromCurve = areaSheet;
-
-            return _areaFromCurve;
+            return areaSheet;
         }
 
         /// <summary>
@@ -534,11 +531,10 @@ namespace RhinoNestKernel.Kernel.Sheet
                 }
             }
 
-            // The box and the cached area are refreshed from the new outline, so LenX, LenY and
-            // AreaFromCurve give the new size.
+            // The box is refreshed from the new outline, so LenX, LenY and AreaFromCurve give the
+            // new size.
             OriginalCurve = _originalCurvePolyline.ToNurbsCurve().DuplicateCurve();
             SheetBox = OriginalCurve.GetBoundingBox(true);
-            _areaFromCurve = -1;
         }
 
         /// <summary>
